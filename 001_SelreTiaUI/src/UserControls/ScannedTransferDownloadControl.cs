@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using SelreTia.Common.Services;
+using SelreTia.Common;
+using SelreTia.UI.Helper;
+using Microsoft.AspNetCore.SignalR.Client;
+using SelreTia.Common.Data;
+using SelreTia.Common.Models.Result;
+using SelreTia.UI.Converter;
+
+namespace SelreTia.UI.UserControls;

@@ -1,0 +1,23 @@
+using SelreTia.Common.Dto.Charting;
+using SelreTia.Common.Entities;
+using SelreTia.Common.Enums;
+using SelreTia.Common.Helper;
+using SelreTia.Common.Interfaces;
+using SelreTia.UI.UserControls.Charting;
+using System.Windows.Controls;
+
+namespace SelreTia.UserControls
+{
+    /// <summary>
+    /// Interaction logic for ChartingControl.xaml
+    /// </summary>
+    public partial class ChartingControl : UserControl
+    {
+        public ChartingControl()
+        {
+            // Only initializes the XAML; the charting content and its data are defined outside
+            // this class.
+            InitializeComponent();
+        }
+    }
+}
