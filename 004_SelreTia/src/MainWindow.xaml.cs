@@ -6,7 +6,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Notifications.Wpf.Core;
 using Notifications.Wpf.Core.Controls;
 using PdfSharp.Fonts;
-using SelreTia.Common.Entities;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
 using SelreTia.Helper;

@@ -4,7 +4,6 @@ using Notifications.Wpf.Core.Controls;
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.Models;
 using SelreTia.Common.Monitoring;
-using SelreTia.UI.Windows;
 
 using System;
 using System.Threading.Tasks;
@@ -193,7 +192,7 @@ namespace SelreTia.UI.UserControls
             var result = await AddConversationHistory(_callConnectedPhoneNumber
                 , _callConnectedCustomer?.Id ?? null
                 , customerName
-                , ConversationHistoryType.Telephone
+                , ConversationHistoryType.CallIncoming
                 , "Eingehender Anruf");
 
             // On a failed or skipped insert, _conversationHistory is not assigned here, so the
@@ -344,7 +343,7 @@ namespace SelreTia.UI.UserControls
             var result = await AddConversationHistory(_callConnectedPhoneNumber
                 , _callConnectedCustomer?.Id ?? null 
                 , customerName
-                , ConversationHistoryType.Telephone
+                , ConversationHistoryType.CallOutgoing
                 , "Ausgehender Anruf");
 
             if (result != null && result.Success)

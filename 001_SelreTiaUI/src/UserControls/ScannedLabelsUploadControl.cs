@@ -7,8 +7,6 @@ using DrawingImaging = System.Drawing.Imaging;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using SelreTia.Common;
-using SelreTia.Common.Enums;
-using SelreTia.Common.Models.Result;
 using SelreTia.Common.Services;
 using SelreTia.UI.Helper;
 using SelreTia.UI.Converter;

@@ -6,8 +6,6 @@ using SelreTia.Common.Services;
 using SelreTia.Common;
 using SelreTia.UI.Helper;
 using Microsoft.AspNetCore.SignalR.Client;
-using SelreTia.Common.Data;
-using SelreTia.Common.Models.Result;
 using SelreTia.UI.Converter;
 
 namespace SelreTia.UI.UserControls;

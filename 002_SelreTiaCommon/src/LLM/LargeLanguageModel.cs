@@ -12,7 +12,11 @@ public enum OpenAiModel
     [Description("gpt-4-turbo")]
     Gpt4Turbo,
     [Description("gpt-4o")]
-    Gpt4o
+    Gpt4o,
+    [Description("o3-mini")]
+    Gpto3Mini,
+    [Description("o4-mini")]
+    Gpto4Mini
 }
 
 /// <summary>
@@ -23,5 +27,7 @@ public enum LargeLanguageModel
     MistralSmall,
     OpenAiGpt35_Turbo,
     OpenAiGpt4o,
-    Local
+    Local,
+    Gpto3Mini,
+    Gpto4Mini
 }

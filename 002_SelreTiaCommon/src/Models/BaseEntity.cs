@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace SelreTia.Common.Models;
 
@@ -16,7 +17,7 @@ public class BaseEntity : INotifyPropertyChanged
     /// </summary>
     public Guid UniqueIdentifier { get; set; } = Guid.NewGuid();
 
-    protected void OnPropertyChanged(string propertyName)
+    protected void OnPropertyChanged([CallerMemberName] string? propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }

@@ -17,5 +17,8 @@ public enum ContractType
     Hardware,
     DSLVVL,
     OnlineschutzPlus,
-    Prepaid
+    Prepaid,
+    Sonderzubuchung,
+    None,
+    All
 }

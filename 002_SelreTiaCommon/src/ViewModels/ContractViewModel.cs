@@ -309,6 +309,12 @@ public class ContractViewModel : INotifyPropertyChanged
     public ICollectionView FilteredContracts => _filteredContracts;
 
     /// <summary>
+    /// Position of the contract (matched by Id) in the filtered view; -1 when it is not shown.
+    /// </summary>
+    public int GetContractIndex(Contract contract) =>
+        _filteredContracts?.Cast<Contract>().ToList().FindIndex(c => c.Id == contract.Id) ?? -1;
+
+    /// <summary>
     /// Gets or sets the preselected month index.
     /// </summary>
     public int? PreSelectedMonthIndex

@@ -3,7 +3,6 @@ using LiveChartsCore.Defaults;
 using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting;
-using SelreTia.Common.Enums;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.Models;

@@ -199,7 +199,7 @@ namespace SelreTia.Models
             {
                 BonusPeriodType.Week => periodStart.AddDays(6),
                 BonusPeriodType.Quarter => periodStart.AddMonths(3).AddDays(-1),
-                BonusPeriodType.Half => periodStart.AddMonths(6).AddDays(-1),
+                BonusPeriodType.HalfYear => periodStart.AddMonths(6).AddDays(-1),
                 BonusPeriodType.Year => periodStart.AddMonths(12).AddDays(-1),
                 _ => periodStart.AddMonths(1).AddDays(-1),
             };
@@ -216,7 +216,7 @@ namespace SelreTia.Models
                 ("VVL", targets.Where(t => t.ContractType == ContractType.VVL).Sum(t => t.TargetValue), details.VVL),
                 ("DSL", targets.Where(t => t.ContractType == ContractType.DSL).Sum(t => t.TargetValue), details.DSL),
                 ("DSLVVL", targets.Where(t => t.ContractType == ContractType.DSLVVL).Sum(t => t.TargetValue), details.DSLVVL),
-                ("Hardware", targets.Where(t => t.ContractType is ContractType.MyHandy or ContractType.Handykauf or ContractType.SmartPhoneABestellung).Sum(t => t.TargetValue), MergeDetails(details.MyHandy, details.Handykauf)),
+                ("Hardware", targets.Where(t => t.ContractType is ContractType.MyHandy or ContractType.Handykauf or ContractType.Hardware).Sum(t => t.TargetValue), MergeDetails(details.MyHandy, details.Handykauf)),
                 ("Versicherung", targets.Where(t => t.ContractType == ContractType.Versicherung).Sum(t => t.TargetValue), details.Versicherung),
                 ("Onlineschutz", targets.Where(t => t.ContractType == ContractType.Onlineschutz).Sum(t => t.TargetValue), details.Onlineschutz),
                 ("OnlineschutzPlus", targets.Where(t => t.ContractType == ContractType.OnlineschutzPlus).Sum(t => t.TargetValue), details.OnlineschutzPlus),

@@ -104,8 +104,8 @@ namespace SelreTia.Models
 
             // Handy and DSL contracts leave the customer's mobile number empty; all other types,
             // including an unset type, copy it.
-            if (ContractType != Common.Models.ContractType.HandyVertrag &&
-                ContractType != Common.Models.ContractType.DSLVertrag)
+            if (ContractType != Common.Models.ContractType.MyHandy &&
+                ContractType != Common.Models.ContractType.DSL)
                 customer.MobilNumber = this.Mobil;
 
             return new CustomerDetailsControl()
@@ -125,14 +125,14 @@ namespace SelreTia.Models
             // The second Handy check accepts "My" and "Handy" anywhere in the text, even when OCR
             // splits or separates them.
             if (ocrResult.Contains("Mobilfunkauftrag", StringComparison.InvariantCultureIgnoreCase))
-                this.ContractType = Common.Models.ContractType.MobilfunkVertrag;
+                this.ContractType = Common.Models.ContractType.Mobilfunk;
             else if (ocrResult.Contains("My Handy", StringComparison.InvariantCultureIgnoreCase)
                 || (ocrResult.Contains("My", StringComparison.InvariantCultureIgnoreCase) && ocrResult.Contains("Handy", StringComparison.InvariantCultureIgnoreCase)))
-                this.ContractType = Common.Models.ContractType.HandyVertrag;
+                this.ContractType = Common.Models.ContractType.MyHandy;
             else if (ocrResult.Contains("DSL-Auftrag", StringComparison.InvariantCultureIgnoreCase))
-                this.ContractType = Common.Models.ContractType.DSLVertrag;
+                this.ContractType = Common.Models.ContractType.DSL;
             else if (ocrResult.Contains("Vertragsverlängerung", StringComparison.InvariantCultureIgnoreCase))
-                this.ContractType = Common.Models.ContractType.VertragsVerlaengerung;
+                this.ContractType = Common.Models.ContractType.VVL;
         }
     }
 }

@@ -1,9 +1,5 @@
-using SelreTia.Common.Dto.Charting;
-using SelreTia.Common.Entities;
-using SelreTia.Common.Enums;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
-using SelreTia.UI.UserControls.Charting;
 using System.Windows.Controls;
 
 namespace SelreTia.UserControls

@@ -2,7 +2,6 @@ using MaterialDesignThemes.Wpf;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
-using SelreTia.Common.Auth;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.LLM;
@@ -740,9 +739,9 @@ public partial class Config : UserControl
             // backup.
             KeyValueHelper.Instance.SelectedLargeLanguageModel = selectedValue switch
             {
-                (int)LargeLanguageModel.Primary => LargeLanguageModel.Primary,
-                (int)LargeLanguageModel.LocalTranslator => LargeLanguageModel.LocalTranslator,
-                _ => LargeLanguageModel.Backup
+                (int)LargeLanguageModel.MistralSmall => LargeLanguageModel.MistralSmall,
+                (int)LargeLanguageModel.Local => LargeLanguageModel.Local,
+                _ => LargeLanguageModel.OpenAiGpt35_Turbo
             };
         }
     }
@@ -914,9 +913,9 @@ public partial class Config : UserControl
 
     private void SetSelectedModel(LargeLanguageModel model)
     {
-        PrimaryModelButton.IsChecked = model == LargeLanguageModel.Primary;
-        BackupModelButton.IsChecked = model == LargeLanguageModel.Backup;
-        LocalModelButton.IsChecked = model == LargeLanguageModel.LocalTranslator;
+        PrimaryModelButton.IsChecked = model == LargeLanguageModel.MistralSmall;
+        BackupModelButton.IsChecked = model == LargeLanguageModel.OpenAiGpt35_Turbo;
+        LocalModelButton.IsChecked = model == LargeLanguageModel.Local;
     }
 
     private void SetFritzBoxMonitoring(bool isActive)

@@ -9,10 +9,7 @@ using System.Windows.Controls;
 using SelreTia.Common.Extensions;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
-using SelreTia.Converters;
 using SelreTia.Data;
-using SelreTia.UI.Dialogs;
-using SelreTia.Utils;
 
 namespace SelreTia.UserControls
 {
@@ -87,13 +84,13 @@ namespace SelreTia.UserControls
             // Until a contract is assigned, DataContext is the customer view model. Loaded only
             // runs the contract checks once DataContext really is a Contract.
             this.DataContext = this._customerViewModel;
-            // Every ContractType value is offered, O2Online included.
+            // Every ContractType value is offered, O2TV included.
             this.ContractTypes = System.Enum.GetValues(typeof(Common.Models.ContractType));
             
             // Vertragsoptionen: Provisionsarten filtern
-            OnlineschutzOptionValues = SelreTia.Common.Helper.ProvisionClassHelper.GetProvisionTypesForContractType(Common.Models.ContractType.OnlineShield);
+            OnlineschutzOptionValues = SelreTia.Common.Helper.ProvisionClassHelper.GetProvisionTypesForContractType(Common.Models.ContractType.Onlineschutz);
             O2TVOptionValues = SelreTia.Common.Helper.ProvisionClassHelper.GetProvisionTypesForContractType(Common.Models.ContractType.O2TV);
-            OnlineschutzPlusOptionValues = SelreTia.Common.Helper.ProvisionClassHelper.GetProvisionTypesForContractType(Common.Models.ContractType.OnlineshieldPlus);
+            OnlineschutzPlusOptionValues = SelreTia.Common.Helper.ProvisionClassHelper.GetProvisionTypesForContractType(Common.Models.ContractType.OnlineschutzPlus);
             
             // Kombiniere beide Arrays für Filterung
             OnlineschutzOptionValues = OnlineschutzOptionValues.Concat(OnlineschutzPlusOptionValues).ToArray();
@@ -267,10 +264,10 @@ namespace SelreTia.UserControls
             // An Id of 0 marks a contract that has not been saved yet.
             var isNew = Contract.Id == 0;
 
-            // Any contract type other than O2Online is checked by mobile number or IMEI plus start
-            // date, and only for new contracts that have a start date. O2Online, or a missing
+            // Any contract type other than O2TV is checked by mobile number or IMEI plus start
+            // date, and only for new contracts that have a start date. O2TV, or a missing
             // type, falls through to the customer check below.
-            if (Contract.ContractType.HasValue && Contract.ContractType != Common.Models.ContractType.O2Online)
+            if (Contract.ContractType.HasValue && Contract.ContractType != Common.Models.ContractType.O2TV)
             {
                 if (isNew && Contract.StartDate.HasValue)
                 {

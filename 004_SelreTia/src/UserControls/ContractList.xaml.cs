@@ -109,7 +109,7 @@ public partial class ContractList : UserControl
         {
             // Only NewContract and Extension contracts go into the end-date report; CreatePdf then
             // keeps only those with IsSelected set.
-            var list = contractList.Where(c => c.ContractType == ContractType.NewContract || c.ContractType == ContractType.Extension)
+            var list = contractList.Where(c => c.ContractType == ContractType.Mobilfunk || c.ContractType == ContractType.VVL)
                 .ToList();
             CreatePdf(list);
         }
@@ -547,7 +547,7 @@ public partial class ContractList : UserControl
                 }
 
                 // typ
-                row.Cells[3].AddParagraph(contract.ContractType == ContractType.NewContract ? "M" : "V");
+                row.Cells[3].AddParagraph(contract.ContractType == ContractType.Mobilfunk ? "M" : "V");
                 row.Cells[4].AddParagraph(contract.MobilNumberOrImei ?? "");
 
                 // name

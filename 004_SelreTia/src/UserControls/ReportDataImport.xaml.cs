@@ -1,14 +1,11 @@
-using SelreTia.Common.Dtos;
 using SelreTia.Common.Extensions;
 using SelreTia.Common.Helper;
 using SelreTia.Common.LLM;
 using SelreTia.Common.Models;
 using SelreTia.Common.ViewModels;
-using SelreTia.Data.DataContext;
 using SelreTia.Extensions;
 using SelreTia.Models;
 using SelreTia.UI.Converter;
-using SelreTia.UI.HelperClasses;
 using SelreTia.UI.Models.OCR;
 using Newtonsoft.Json;
 using System.IO;
@@ -328,7 +325,7 @@ namespace SelreTia.UserControls
                 case LargeLanguageModel.Gpto4Mini:
                     gptResponse = await new OpenAi().SendPromptToOpenAI(ocrText, OpenAiModel.Gpto4Mini);
                     break;
-                case LargeLanguageModel.LocalModel:
+                case LargeLanguageModel.Local:
                     var layoutText = LayoutTextSerializer.Serialize(data);
                     var localFileName = pdfFileInfo.FileName;
                     gptResponse = await SelreTia.Common.LLM.Local.LocalContractExtractor
@@ -373,8 +370,8 @@ namespace SelreTia.UserControls
                     LastName = "",
                     ContractType = importContractData.ContractType,
                     MobilNumberOrImei =
-                        (importContractData?.ContractType == ContractType.Geraet ||
-                         importContractData?.ContractType == ContractType.Festnetz)
+                        (importContractData?.ContractType == ContractType.MyHandy ||
+                         importContractData?.ContractType == ContractType.DSL)
                             ? ""
                             : importContractData?.Mobil,
                     ContractDate = importContractData?.Dokumentdatum,
@@ -394,11 +391,11 @@ namespace SelreTia.UserControls
 
                 switch (importContractData?.ContractType)
                 {
-                    case ContractType.Geraet:
+                    case ContractType.MyHandy:
                         contract.DeviceDescription = importContractData.Endgerät;
                         contract.DeviceNumber = importContractData.Artikelnummer;
                         break;
-                    case ContractType.Festnetz:
+                    case ContractType.DSL:
                         contract.Note = "Festnetznummer: " + importContractData.Festnetznummer;
                         break;
                 }

@@ -278,7 +278,7 @@ namespace SelreTia.Data.Helper
         /// </summary>
         /// <value>
         /// A <see cref="SelreTia.Common.LLM.LargeLanguageModel"/> that specifies which model library should be used.
-        /// Defaults to <see cref="SelreTia.Common.LLM.LargeLanguageModel.Phi3Medium128kInstructOnnx"/>.
+        /// Defaults to <see cref="SelreTia.Common.LLM.LargeLanguageModel.Local"/>.
         /// </value>
         public SelreTia.Common.LLM.LargeLanguageModel SelectedLargeLanguageModel
         {
@@ -287,7 +287,7 @@ namespace SelreTia.Data.Helper
                 var value = GetStringValue(Keys.SelectedLargeLanguageModel);
                 if (string.IsNullOrEmpty(value))
                 {
-                    var defaultModel = SelreTia.Common.LLM.LargeLanguageModel.Phi3Medium128kInstructOnnx;
+                    var defaultModel = SelreTia.Common.LLM.LargeLanguageModel.Local;
                     SetStringValue(Keys.SelectedLargeLanguageModel, defaultModel.ToString());
                     return defaultModel;
                 }
@@ -297,7 +297,7 @@ namespace SelreTia.Data.Helper
                 {
                     return result;
                 }
-                return SelreTia.Common.LLM.LargeLanguageModel.Phi3Medium128kInstructOnnx;
+                return SelreTia.Common.LLM.LargeLanguageModel.Local;
             }
             set => SetStringValue(Keys.SelectedLargeLanguageModel, value.ToString());
         }

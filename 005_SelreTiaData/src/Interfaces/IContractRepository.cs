@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using SelreTia.Common.Enums;
 using SelreTia.Common.Models;
 
 namespace SelreTia.Data.Interfaces

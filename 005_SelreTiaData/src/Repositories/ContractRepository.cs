@@ -278,14 +278,14 @@ namespace SelreTia.Data.Repositories
                 CountByType(contracts, c => c.ContractType == ContractType.Mobilfunk, userLookup),
                 CountByType(contracts, c => c.ContractType == ContractType.VVL, userLookup),
                 CountByType(contracts, c => c.ContractType == ContractType.DSL, userLookup),
-                CountByType(contracts, c => c.ContractType == ContractType.UGL, userLookup),
+                CountByType(contracts, c => c.ContractType == ContractType.DSLVVL, userLookup),
                 CountByType(contracts, c => c.ContractType == ContractType.MyHandy, userLookup),
-                CountByType(contracts, c => c.ContractType == ContractType.Solarstrom, userLookup),
-                CountByType(contracts, c => c.ContractType == ContractType.MillerKabel, userLookup),
-                CountByType(contracts, c => HasContractOption(c, ContractType.MobilfunkZusatzoption), userLookup),
-                CountByType(contracts, c => HasContractOption(c, ContractType.MobilfunkVoiceKomponente), userLookup),
-                CountByType(contracts, c => HasContractOption(c, ContractType.MobilfunkHardware), userLookup),
-                CountByType(contracts, c => c.ContractType == ContractType.HomeServices, userLookup)
+                CountByType(contracts, c => c.ContractType == ContractType.Handykauf, userLookup),
+                CountByType(contracts, c => c.ContractType == ContractType.Versicherung, userLookup),
+                CountByType(contracts, c => HasContractOption(c, ContractType.Onlineschutz), userLookup),
+                CountByType(contracts, c => HasContractOption(c, ContractType.OnlineschutzPlus), userLookup),
+                CountByType(contracts, c => HasContractOption(c, ContractType.O2TV), userLookup),
+                CountByType(contracts, c => c.ContractType == ContractType.Prepaid, userLookup)
             );
         }
 

@@ -43,7 +43,7 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
 
         var contracts = await context.Contract
             .AsNoTracking()
-            .Where(c => c.ContractType == ContractType.Mobile || c.ContractType== ContractType.Insurance)
+            .Where(c => c.ContractType == ContractType.Mobilfunk || c.ContractType== ContractType.Versicherung)
             .OrderByDescending(c => c.CreateDate) 
             .ToListAsync(ct);
         // Contracts are already ordered newest first, so each customer's list keeps that order.
@@ -144,8 +144,8 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
                 customer => customer.Id,
                 (contract, customer) => new { contract, customer })
             .Where(x =>
-                (x.contract.ContractType == ContractType.Mobile
-                 || x.contract.ContractType == ContractType.Insurance)
+                (x.contract.ContractType == ContractType.Mobilfunk
+                 || x.contract.ContractType == ContractType.Versicherung)
                 && !string.IsNullOrWhiteSpace(x.contract.MobilNumberOrImei))
             .Select(x => new { x.contract, x.customer })
             .ToListAsync(ct);

@@ -56,7 +56,7 @@ namespace SelreTia.UI.UserControls.Dialogs
 
         public DateOnly SelectedProvisionStart { get; private set; } = DateOnly.FromDateTime(DateTime.Today);
         public ContractType SelectedContractType { get; private set; } = ContractType.Onlineschutz;
-        public ProvisionType SelectedProvisionType { get; private set; } = ProvisionType.Onlineschutz_A;
+        public ProvisionType SelectedProvisionType { get; private set; } = ProvisionType.OS5;
         public decimal SelectedBonusAmount { get; private set; } = 0;
 
         public Func<Task<bool>>? ValidateBeforeSaveAsync { get; set; }

@@ -222,6 +222,12 @@ public class CustomerViewModel : INotifyPropertyChanged
 
     public ICollectionView FilteredCustomers => _filteredCustomers;
 
+    /// <summary>
+    /// Position of the customer (matched by Id) in the filtered view; -1 when it is not shown.
+    /// </summary>
+    public int GetCustomerIndex(Customer customer) =>
+        _filteredCustomers?.Cast<Customer>().ToList().FindIndex(c => c.Id == customer.Id) ?? -1;
+
     // Filter text for searching
     public string FilterText
     {

@@ -344,7 +344,7 @@ public partial class ChartingControlEditProvisionsAndTargetsControl : UserContro
                             row.VVLTarget = entry.TargetValue;
                             row.VVLBonus = entry.BonusAmount;
                             break;
-                        case ContractType.DSLumVVL:
+                        case ContractType.DSLVVL:
                             row.DSLVVLTarget = entry.TargetValue;
                             row.DSLVVLBonus = entry.BonusAmount;
                             break;
