@@ -28,11 +28,13 @@ public class FritzBoxCallMonitor
     private int _autoRestartInSeconds = 30;
 
     /// <summary>
-    /// Connects to the router's call monitor by host name on port 1012, which sends one line per
-    /// call event.
+    /// Connects to the router's call monitor, by default by host name on port 1012, which sends
+    /// one line per call event. The creator may pass another host and port.
     /// </summary>
     private const string FritzBoxIP = "fritz.box";
     private const int CallMonitorPort = 1012;
+    private readonly string _host;
+    private readonly int _port;
     private bool _isRunning;
     private TcpClient _client;
 
@@ -43,6 +45,12 @@ public class FritzBoxCallMonitor
     public event EventHandler<string> MonitoringStarted;
     public event EventHandler<string> MonitorMessage;
     public event EventHandler<Exception> MonitorError;
+
+    public FritzBoxCallMonitor(string host = FritzBoxIP, int port = CallMonitorPort)
+    {
+        _host = host;
+        _port = port;
+    }
 
     public bool IsConnected => _client?.Connected ?? false;
 
@@ -61,7 +69,7 @@ public class FritzBoxCallMonitor
         try
         {
             _client = new TcpClient();
-            await _client.ConnectAsync(FritzBoxIP, CallMonitorPort);
+            await _client.ConnectAsync(_host, _port);
             if (firstListening)
                 OnMonitoringStarted("Verbunden mit FRITZ!Box Call-Monitor");
 
