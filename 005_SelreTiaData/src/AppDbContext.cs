@@ -61,6 +61,16 @@ namespace SelreTia.Data
         public DbSet<Provision> Provision { get; set; }
 
         /// <summary>
+        /// The models carry no nullable annotations that the schema may follow: a string column
+        /// stays optional unless OnModelCreating makes it required (BaseEntity.DeletedBy, for
+        /// one, is never set).
+        /// </summary>
+        protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        {
+            configurationBuilder.Conventions.Remove(typeof(Microsoft.EntityFrameworkCore.Metadata.Conventions.NonNullableReferencePropertyConvention));
+        }
+
+        /// <summary>
         /// Wird zur Modellkonfiguration aufgerufen
         /// </summary>
         /// <param name="modelBuilder">ModelBuilder</param>

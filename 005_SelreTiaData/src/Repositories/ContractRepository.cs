@@ -272,6 +272,7 @@ namespace SelreTia.Data.Repositories
 
             // Build lookup: SalesNumber -> Kompletter Name ("FirstName LastName")
             var userLookup = await context.User.AsNoTracking()
+                .Where(u => u.SalesNumber != null && u.SalesNumber != "")
                 .ToDictionaryAsync(u => u.SalesNumber ?? "", u => (u.FirstName + " " + u.LastName).Trim(), ct);
 
             return new ContractTypeCounts(
