@@ -19,7 +19,10 @@ public sealed class HuggingFaceModelDownloader : IDisposable
     private readonly HttpClient _http;
     private readonly string _baseUrl;
 
-    public HuggingFaceModelDownloader(HttpMessageHandler? handler = null, string baseUrl = DefaultBaseUrl)
+    /// <summary>
+    /// Without a base URL the hub comes from the environment variable HF_ENDPOINT, else huggingface.co.
+    /// </summary>
+    public HuggingFaceModelDownloader(HttpMessageHandler? handler = null, string? baseUrl = null)
     {
         _http = handler is null ? new HttpClient() : new HttpClient(handler);
         // With no client timeout, a transfer may take as long as needed; only the cancellation
@@ -27,7 +30,7 @@ public sealed class HuggingFaceModelDownloader : IDisposable
         _http.Timeout = Timeout.InfiniteTimeSpan; // grosse LFS-Dateien; der Abbruch läuft über ct
         _http.DefaultRequestHeaders.UserAgent.ParseAdd("SelreTia/1.0");
         // A trailing slash is removed so the URL parts built later do not hold a double slash.
-        _baseUrl = baseUrl.TrimEnd('/');
+        _baseUrl = (baseUrl ?? Environment.GetEnvironmentVariable("HF_ENDPOINT") ?? DefaultBaseUrl).TrimEnd('/');
     }
 
     /// <summary>

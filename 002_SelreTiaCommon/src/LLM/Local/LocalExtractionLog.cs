@@ -27,6 +27,53 @@ public static class LocalExtractionLog
         Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
         "SelreTia", "Logs", "lokale-extraktion.csv");
 
+    /// <summary>
+    /// Hängt eine Zeile für einen Aufruf an; eine neue Datei beginnt mit der Kopfzeile. Ein
+    /// Schreibfehler wird nur gemeldet, damit die Extraktion selbst nicht daran scheitert.
+    /// </summary>
+    public static void Append(string? documentName, string modelPath, ExtractionPlan plan, GenerationResult? result,
+        TimeSpan duration, string? error)
+    {
+        var sb = new StringBuilder();
+        lock (WriteLock)
+        {
+            try
+            {
+                if (!File.Exists(FilePath))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
+                    AppendRow(sb, "Zeitpunkt", "Dokument", "Modell", "Vertragsform", "Felder aus dem Text",
+                        "Offene Felder", "Prompt-Token", "davon aus dem Cache", "Generierte Token", "Laden (s)",
+                        "Prompt (s)", "Generierung (s)", "Gesamt (s)", "JSON-Schema", "Token-Limit", "Prozessor", "Fehler");
+                }
+
+                AppendRow(sb,
+                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", German),
+                    documentName ?? "",
+                    Path.GetFileName(modelPath.TrimEnd('\\', '/')),
+                    plan.Form?.Name ?? "",
+                    string.Join(", ", plan.Settled.Keys),
+                    string.Join(", ", plan.OpenFields.Select(f => f.Name)),
+                    result?.PromptTokens.ToString(German) ?? "",
+                    result?.CachedPromptTokens.ToString(German) ?? "",
+                    result?.GeneratedTokens.ToString(German) ?? "",
+                    Seconds(result?.LoadDuration),
+                    Seconds(result?.PromptDuration),
+                    Seconds(result?.GenerationDuration),
+                    Seconds(duration),
+                    result is null ? "" : result.JsonSchemaEnforced ? "ja" : "nein",
+                    result is null ? "" : result.HitTokenLimit ? "ja" : "nein",
+                    ProcessorName.Value,
+                    error ?? "");
+                File.AppendAllText(FilePath, sb.ToString(), Encoding.UTF8);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                System.Diagnostics.Trace.TraceWarning($"LocalExtractionLog: Zeile nicht geschrieben — {ex.Message}");
+            }
+        }
+    }
+
     /// <summary>Laufzeit in Sekunden, sofern gemessen wurde; sonst leer.</summary>
     private static string Seconds(TimeSpan? duration) => duration?.TotalSeconds.ToString("F2", German) ?? "";
 
@@ -63,6 +110,9 @@ public static class LocalExtractionLog
 
     private static string ReadProcessorName()
     {
+        // Without a registry (Linux) Registry.LocalMachine is null; the column stays blank there.
+        if (!OperatingSystem.IsWindows())
+            return "";
         try
         {
             // Only the first processor entry is read; on multi-socket machines the other entries
