@@ -315,14 +315,22 @@ public class ContractViewModel : INotifyPropertyChanged
         _filteredContracts?.Cast<Contract>().ToList().FindIndex(c => c.Id == contract.Id) ?? -1;
 
     /// <summary>
-    /// Gets or sets the preselected month index.
+    /// Names of the periods offered for preselection; the index is the value passed to
+    /// UpdateDatesBasedOnMonthSelection.
+    /// </summary>
+    public List<string> MonthSelections { get; } =
+        ["Aktueller Monat", "Vorheriger Monat", "Nächster Monat", "Übernächster Monat", "Aktuelles Quartal", "Vorheriges Quartal", "Vorvorheriges Quartal"];
+
+    /// <summary>
+    /// Gets or sets the preselected month index. Date changes made by UpdateDatesBasedOnMonthSelection
+    /// itself do not clear the preselection.
     /// </summary>
     public int? PreSelectedMonthIndex
     {
         get { return _preSelectedMonthIndex; }
         set
         {
-            if (_preSelectedMonthIndex == value)
+            if (_preSelectedMonthIndex == value || _isProgrammaticUpdate)
                 return;
 
             _preSelectedMonthIndex = value;
@@ -391,6 +399,7 @@ public class ContractViewModel : INotifyPropertyChanged
         // Ranges are whole months from the first of the month to the last day, e.g. for value 0 in
         // February of a leap year: 1 Feb to 29 Feb.
         var currentMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+        _isProgrammaticUpdate = true;
 
         // These setters each trigger a refresh, and so do FromDate and ToDate below, so one call
         // can refresh up to four times.
@@ -448,6 +457,7 @@ public class ContractViewModel : INotifyPropertyChanged
             FromDate = null;
             ToDate = null;
         }
+        _isProgrammaticUpdate = false;
     }
 
     public string FilterText
@@ -696,8 +706,9 @@ public class ContractViewModel : INotifyPropertyChanged
 
     public async Task AddContract(Contract newContract, DateTime? createDate = null)
     {
+        // Loads the list first if no view has done so yet, so the new Id follows the stored ones.
         if (_contracts == null)
-            return;
+            await LoadDataAsync();
 
         createDate ??= DateTime.Now;
 

@@ -168,13 +168,13 @@ namespace SelreTia.UserControls
             }
         }
 
-        private void AddCustomerButton_Click(object sender, System.Windows.RoutedEventArgs e)
+        private async void AddCustomerButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             var customerControl = importContractData == null ? new CustomerDetailsControl() : importContractData.GetCustomerControl();
             var customerDialog = new UniversalDialog<CustomerDetailsControl>(customerControl, Window.GetWindow(this));
-            if (customerDialog.ShowDialog() == true)
+            if (customerDialog.ShowDialog() == true && customerDialog.DialogResult is Common.Models.Customer result)
             {
-                Common.Models.Customer? result = customerDialog.DialogResult as Common.Models.Customer;
+                await _customerViewModel!.AddCustomer(result);
             }
         }
         

@@ -48,6 +48,9 @@ public partial class CustomerDetailsControl : IDialogControl
         InitializeComponent();
         _contractViewModel = App.ContractViewModel;
         Contracts = new ObservableCollection<ContractQuick>();
+        // A dialog opened without a customer edits a new, empty one; callers that pass a customer
+        // replace it.
+        DataContext = new Customer();
         // OK hands back the current DataContext customer; the caller decides whether to add or
         // update it.
         OkButton.Click += (s, e) => OnOK?.Invoke(this, Customer);

@@ -50,6 +50,9 @@ namespace SelreTia.UserControls
             ReportSnackbar.MessageQueue = new MaterialDesignThemes.Wpf.SnackbarMessageQueue(TimeSpan.FromSeconds(5));
             LoadDirectory();
             LoadCustomer();
+            // The customer pick list shows the shared customer list, loaded here when the tab is
+            // opened before the customer tab.
+            Loaded += async (_, _) => await _customerViewModel.LoadDataAsync(false);
         }
 
         public void LoadCustomer()
@@ -135,6 +138,14 @@ namespace SelreTia.UserControls
             await viewModel.LoadListAsync(path, "*.pdf");
             var list = viewModel.FileInfos;
             PdfListDataGrid.DataContext = viewModel;
+        }
+
+        private void FileFilterTextBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            // Shows only the PDFs whose file name contains the typed text, ignoring case.
+            var filter = FileFilterTextBox.Text;
+            PdfListDataGrid.Items.Filter = item => item is PdfFileInfo pdfFileInfo
+                && pdfFileInfo.FileName.Contains(filter, StringComparison.OrdinalIgnoreCase);
         }
 
         private async void Reload_Pdf_List_Button_Click(object sender, RoutedEventArgs e)

@@ -311,13 +311,13 @@ public class CustomerViewModel : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Does nothing until data is loaded; the customer is only added locally after the service
-    /// reports success.
+    /// Loads the list first if no view has done so yet; the customer is only added locally after
+    /// the service reports success.
     /// </summary>
     public async Task AddCustomer(Customer updatedCustomer)
     {
         if (_customers == null)
-            return;
+            await LoadDataAsync();
 
         if (updatedCustomer.Id == 0)
         {
