@@ -120,8 +120,11 @@ public partial class ContractList : UserControl
         }
     }
 
-    private void AddContractButton_Click(object sender, RoutedEventArgs e)
+    private async void AddContractButton_Click(object sender, RoutedEventArgs e)
     {
+        // The form's customer pick list needs the customer list, even before the customer tab was
+        // opened.
+        await _customerViewModel.LoadDataAsync(false);
         var form = new ContractDetailsControl { DataContext = new Contract() };
         // New contracts need the customer fields visible, unlike editing an existing contract.
         form.ShowCustomerStackPanel();

@@ -41,6 +41,8 @@ public partial class ConversationHistoryListControl
         // Rows without a CustomerId are ignored, since there is no customer to look up.
         if (HistoryDataGrid.SelectedItem is ConversationHistory selectedRow && selectedRow.CustomerId.HasValue)
         {
+            // The customer list may not have been loaded by the customer tab yet.
+            await App.CustomerViewModel.LoadDataAsync(false);
             Customer customer = App.CustomerViewModel.GetCustomerById(selectedRow.CustomerId.Value);
             CustomerDetailsControl customerDetailsControl = new()
             {

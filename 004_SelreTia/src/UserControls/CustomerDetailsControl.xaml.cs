@@ -60,10 +60,14 @@ public partial class CustomerDetailsControl : IDialogControl
     #endregion
     #region PRIVATE METHODS
 
-    private void LoadContracts(int customerId)
+    private async void LoadContracts(int customerId)
     {
         // Clearing first keeps contracts from a previously shown customer from mixing in.
         Contracts.Clear();
+
+        // The dialog can open before any view has loaded the contract list.
+        if (_contractViewModel.Contracts is null)
+            await _contractViewModel.LoadDataAsync();
 
         var customerContracts = _contractViewModel.GetContractByCustomerId(customerId);
 
