@@ -183,7 +183,7 @@ namespace SelreTia
                 options.UseSqlServer("Server=.\\SQLEXPRESS;Database=SelreTia;Trusted_Connection=True;TrustServerCertificate=True"), ServiceLifetime.Scoped, ServiceLifetime.Scoped);
             // Passing null reuses the options configured by AddDbContext above; the singleton
             // factory lets long-lived code create short-lived contexts.
-            services.AddDbContextFactory<AppDbContext>(null, ServiceLifetime.Singleton);
+            services.AddDbContextFactory<AppDbContext>((Action<DbContextOptionsBuilder>?)null, ServiceLifetime.Singleton);
 
             // Repository
             services.AddScoped<ICustomerRepository, CustomerRepository>();

@@ -14,8 +14,8 @@ namespace LiveChartsCore.SkiaSharpView.WPF;
 
 public abstract class Chart : FrameworkElement
 {
-    public static readonly DependencyProperty LegendPositionProperty = Register<Chart>(nameof(LegendPosition), (chart, value) =>
-        ((IChartView)chart._chart).LegendPosition = value is LegendPosition position ? position : LegendPosition.Hidden);
+    public static readonly DependencyProperty LegendPositionProperty = Register<Chart, LegendPosition>(nameof(LegendPosition), (chart, value) =>
+        ((IChartView)chart._chart).LegendPosition = value);
 
     private readonly InMemorySkiaSharpChart _chart;
     private WriteableBitmap? _bitmap;
@@ -36,14 +36,14 @@ public abstract class Chart : FrameworkElement
 
     public LegendPosition LegendPosition
     {
-        get => (LegendPosition?)GetValue(LegendPositionProperty) ?? LegendPosition.Hidden;
+        get => (LegendPosition)GetValue(LegendPositionProperty);
         set => SetValue(LegendPositionProperty, value);
     }
 
-    protected static DependencyProperty Register<TChart>(string name, Action<TChart, object?> apply) where TChart : Chart =>
-        DependencyProperty.Register(name, typeof(object), typeof(TChart), new PropertyMetadata(null, (d, e) =>
+    protected static DependencyProperty Register<TChart, TValue>(string name, Action<TChart, TValue?> apply) where TChart : Chart =>
+        DependencyProperty.Register(name, typeof(TValue), typeof(TChart), new PropertyMetadata(default(TValue), (d, e) =>
         {
-            apply((TChart)d, e.NewValue);
+            apply((TChart)d, (TValue?)e.NewValue);
             ((Chart)d).InvalidateVisual();
         }));
 
@@ -94,12 +94,12 @@ public abstract class Chart : FrameworkElement
 
 public class CartesianChart : Chart
 {
-    public static readonly DependencyProperty SeriesProperty = Register<CartesianChart>(nameof(Series), (chart, value) =>
-        chart._chart.Series = value as IEnumerable<ISeries> ?? []);
-    public static readonly DependencyProperty XAxesProperty = Register<CartesianChart>(nameof(XAxes), (chart, value) =>
-        chart._chart.XAxes = value as IEnumerable<ICartesianAxis> ?? [new Axis()]);
-    public static readonly DependencyProperty YAxesProperty = Register<CartesianChart>(nameof(YAxes), (chart, value) =>
-        chart._chart.YAxes = value as IEnumerable<ICartesianAxis> ?? [new Axis()]);
+    public static readonly DependencyProperty SeriesProperty = Register<CartesianChart, IEnumerable<ISeries>>(nameof(Series), (chart, value) =>
+        chart._chart.Series = value ?? []);
+    public static readonly DependencyProperty XAxesProperty = Register<CartesianChart, IEnumerable<ICartesianAxis>>(nameof(XAxes), (chart, value) =>
+        chart._chart.XAxes = value ?? [new Axis()]);
+    public static readonly DependencyProperty YAxesProperty = Register<CartesianChart, IEnumerable<ICartesianAxis>>(nameof(YAxes), (chart, value) =>
+        chart._chart.YAxes = value ?? [new Axis()]);
 
     private readonly SKCartesianChart _chart;
 
@@ -128,8 +128,8 @@ public class CartesianChart : Chart
 
 public class PieChart : Chart
 {
-    public static readonly DependencyProperty SeriesProperty = Register<PieChart>(nameof(Series), (chart, value) =>
-        chart._chart.Series = value as IEnumerable<ISeries> ?? []);
+    public static readonly DependencyProperty SeriesProperty = Register<PieChart, IEnumerable<ISeries>>(nameof(Series), (chart, value) =>
+        chart._chart.Series = value ?? []);
 
     private readonly SKPieChart _chart;
 

@@ -3,6 +3,7 @@ using LiveChartsCore.Defaults;
 using LiveChartsCore.Kernel.Sketches;
 using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Painting;
+using Microsoft.Extensions.DependencyInjection;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.Models;
@@ -18,6 +19,12 @@ namespace SelreTia.Models
         private readonly IContractService _contractService;
 
         public event PropertyChangedEventHandler? PropertyChanged;
+
+        public ChartAnalyzeViewModel(IServiceProvider serviceProvider)
+        {
+            var scope = serviceProvider.CreateScope();
+            _contractService = scope.ServiceProvider.GetRequiredService<IContractService>();
+        }
 
         private ISeries[] _series;
         public ISeries[] Series

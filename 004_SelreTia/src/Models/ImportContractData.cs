@@ -8,13 +8,9 @@ namespace SelreTia.Models
 {
     public class ImportContractData
     {
-        /// <summary>
-        /// Registered as a DateOnly converter on a TimeOnly property; serialization of this field
-        /// depends on what that converter accepts.
-        /// </summary>
         [JsonConverter(typeof(Converter.DateOnlyJsonConverter))]
         public DateOnly? Dokumentdatum { get; set; }
-        [JsonConverter(typeof(Converter.DateOnlyJsonConverter))]
+        [JsonConverter(typeof(Converter.TimeOnlyJsonConverter))]
         public TimeOnly? Dokumentuhrzeit { get; set; }
 
         /// <summary>

@@ -329,7 +329,7 @@ namespace SelreTia.UserControls
                     var layoutText = LayoutTextSerializer.Serialize(data);
                     var localFileName = pdfFileInfo.FileName;
                     gptResponse = await SelreTia.Common.LLM.Local.LocalContractExtractor
-                        .ExtractWithConfiguredModelAsync(layoutText, fileName: localFileName);
+                        .ExtractWithConfiguredModelAsync(layoutText, documentName: localFileName);
                     break;
                 default:
                     gptResponse = await new OpenAi().SendPromptToOpenAI(ocrText, OpenAiModel.Gpto3Mini);
