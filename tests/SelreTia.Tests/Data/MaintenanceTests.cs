@@ -8,6 +8,8 @@ using SelreTia.Data.Helper;
 
 namespace SelreTia.Tests.Data;
 
+// DbKeyValueHelper keeps its factory static: classes that set it must not run in parallel.
+[Collection("KeyValueHelper")]
 public sealed class MaintenanceTests : IDisposable
 {
     private readonly SqliteData _db = new();

@@ -11,6 +11,8 @@ using UglyToad.PdfPig;
 
 namespace SelreTia.Tests.Documents;
 
+// DbKeyValueHelper keeps its factory static: classes that set it must not run in parallel.
+[Collection("KeyValueHelper")]
 public sealed class TerminationLetterTests : IDisposable
 {
     private readonly SqliteData _db = new();
