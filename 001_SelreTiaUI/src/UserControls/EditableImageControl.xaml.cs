@@ -173,7 +173,7 @@ namespace SelreTia.UI.UserControls
 
                 var ignoreSections = GetIgnoreSections();
                 var paper = new PaperDoc(OcrHtml);
-                var ocrEntitiesList = paper.MergeOcrDataEntities(minXDistance: 0, minPercentageMatch: 3);
+                var ocrEntitiesList = paper.MergeOcrDataEntities(minXDistance: 0, maxYDistance: 3);
                 List<OcrDataEntity> ocrDataEntitiesCleaned= new List<OcrDataEntity>();
                 foreach (var ocrEntity in ocrEntitiesList)
                 {
@@ -208,7 +208,7 @@ namespace SelreTia.UI.UserControls
             // Rendering at 300 dpi runs off the UI thread. The bitmaps come back to this method,
             // so they are assigned on the calling context.
             var bitmapList = await Task.Run(() =>
-                PdfToBitmapConverter.GetImages(pdfPath, resolution: 300));
+                PdfToBitmapConverter.GetImages(pdfPath, dpi: 300));
 
             // If a newer import has superseded this one while rendering, the fresh bitmaps are
             // disposed and nothing on screen changes. The caller gets false.
@@ -257,7 +257,7 @@ namespace SelreTia.UI.UserControls
             int minPercentageMatch = 3;
             // Merging depends on minXDistance from the combo box, so the highlighted blocks change
             // with that selection.
-            var ocrDataEntities = paper.MergeOcrDataEntities(minXDistance: minXDistance, minPercentageMatch: minPercentageMatch);
+            var ocrDataEntities = paper.MergeOcrDataEntities(minXDistance: minXDistance, maxYDistance: minPercentageMatch);
             OcrDataEntities = ocrDataEntities;
             CalcOcrButton.Cursor = System.Windows.Input.Cursors.Arrow;
             OcrEntityDistanceComboBox.Cursor = System.Windows.Input.Cursors.Arrow;

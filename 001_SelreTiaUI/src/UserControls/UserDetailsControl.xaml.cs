@@ -199,7 +199,7 @@ public partial class UserDetailsControl : UserControl
             var response = await connection.SendShortMessageAsync(
                 User.MobileNumber,
                 message,
-                SourceSystem: "SelreTia");
+                senderId: "SelreTia");
 
             // A positive part count is treated as sent. Otherwise the provider's error message is
             // shown when it reports one, else a generic message.

@@ -258,7 +258,7 @@ namespace SelreTia.Common.ViewModels
             // values.
             CustomerFullNameString = $"{customer.FirstName} {customer.LastName}";
 
-            CustomerZipCityString = new ZipCity(customer.Zip, customer.City).ToString();
+            CustomerZipCityString = customer.Zip;
             CustomerCityString = customer.City;
             CustomerStreetString = customer.Street;
             CustomerStreetNoString = customer.StreetNo;

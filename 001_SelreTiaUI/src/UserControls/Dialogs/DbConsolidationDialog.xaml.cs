@@ -447,7 +447,7 @@ namespace SelreTia.UI.UserControls.Dialogs
             // Suche nach "Provisionsklasse" (Tippfehlertolerant)
             foreach (var line in lineTexts)
             {
-                if (StringSimilarityHelper.ContainsSimilar(line, "Provisionsklasse", minSimilarity: 0.7))
+                if (StringSimilarityHelper.ContainsSimilar(line, "Provisionsklasse", threshold: 0.7))
                 {
                     // Extrahiere Zahl aus der Zeile
                     int provisionClass = ProvisionClassHelper.ParseProvisionClass(line);
@@ -493,7 +493,7 @@ namespace SelreTia.UI.UserControls.Dialogs
             var foundOptions = new List<ProvisionType>();
 
             // Prüfe auf Onlineschutz (Tippfehlertolerant über StringSimilarityHelper)
-            if (StringSimilarityHelper.ContainsSimilar(ocrText, "Onlineschutz", minSimilarity: 0.75))
+            if (StringSimilarityHelper.ContainsSimilar(ocrText, "Onlineschutz", threshold: 0.75))
             {
                 var onlineschutz = ProvisionClassHelper.GetProvisionTypesForContractType(ContractType.Onlineschutz);
                 if (onlineschutz.Length > 0)
