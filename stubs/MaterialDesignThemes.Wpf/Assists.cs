@@ -47,6 +47,7 @@ public static class HintAssist
             element.AddHandler(TextBoxBase.TextChangedEvent, redraw, true);
             element.AddHandler(PasswordBox.PasswordChangedEvent, redraw, true);
             element.AddHandler(Selector.SelectionChangedEvent, redraw, true);
+            element.IsVisibleChanged += (_, _) => InvalidateVisual();
         }
 
         public static HintAdorner? For(FrameworkElement element)
@@ -64,6 +65,9 @@ public static class HintAssist
         protected override void OnRender(DrawingContext drawingContext)
         {
             var element = (FrameworkElement)AdornedElement;
+            if (!element.IsVisible)
+                return;
+
             var isEmpty = element switch
             {
                 TextBox textBox => textBox.Text.Length == 0,

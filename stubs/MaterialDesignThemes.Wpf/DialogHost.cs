@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Threading;
 
 [assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
@@ -81,6 +82,10 @@ public class DialogHost : ContentControl
         host._closingHandler = closingEventHandler;
         host.DialogContent = content;
         host.IsOpen = true;
+        // Focus goes into the dialog, so CloseDialogCommand executed without a target is routed from there to the host.
+        if (content is UIElement element)
+            _ = host.Dispatcher.BeginInvoke(DispatcherPriority.Loaded,
+                () => element.MoveFocus(new TraversalRequest(FocusNavigationDirection.First)));
         return await host._result.Task;
     }
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Media;
 
 namespace MaterialDesignThemes.Wpf;
 
@@ -112,7 +113,7 @@ public class NumericUpDown : TextBox
 }
 
 /// <summary>
-/// Text box with a drop-down of Suggestions (shown by DisplayMember). Choosing one with Enter or a click sets
+/// Text box with a drop-down of Suggestions (shown by ItemTemplate or DisplayMember). Choosing one with Enter or a click sets
 /// SelectedItem, writes its display text into Text and raises SuggestionChosen with the chosen item as NewValue.
 /// </summary>
 public class AutoSuggestBox : TextBox
@@ -123,7 +124,11 @@ public class AutoSuggestBox : TextBox
 
     public static readonly DependencyProperty DisplayMemberProperty =
         DependencyProperty.Register(nameof(DisplayMember), typeof(string), typeof(AutoSuggestBox),
-            new PropertyMetadata(null, (d, e) => ((AutoSuggestBox)d)._list.DisplayMemberPath = (string?)e.NewValue));
+            new PropertyMetadata(null, (d, _) => ((AutoSuggestBox)d).UpdateListDisplay()));
+
+    public static readonly DependencyProperty ItemTemplateProperty =
+        DependencyProperty.Register(nameof(ItemTemplate), typeof(DataTemplate), typeof(AutoSuggestBox),
+            new PropertyMetadata(null, (d, _) => ((AutoSuggestBox)d).UpdateListDisplay()));
 
     public static readonly DependencyProperty SelectedItemProperty =
         DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(AutoSuggestBox));
@@ -139,7 +144,11 @@ public class AutoSuggestBox : TextBox
     public AutoSuggestBox()
     {
         _popup = new Popup { Child = _list, PlacementTarget = this, Placement = PlacementMode.Bottom, StaysOpen = false };
-        _list.PreviewMouseLeftButtonUp += (_, _) => Choose(_list.SelectedItem);
+        _list.PreviewMouseLeftButtonUp += (_, e) =>
+        {
+            if (ItemsControl.ContainerFromElement(_list, (DependencyObject)e.OriginalSource) is ListBoxItem item)
+                Choose(item.Content);
+        };
     }
 
     public IEnumerable? Suggestions
@@ -154,6 +163,13 @@ public class AutoSuggestBox : TextBox
         set => SetValue(DisplayMemberProperty, value);
     }
 
+    /// <summary>How the drop-down shows a suggestion; without it the list shows DisplayMember.</summary>
+    public DataTemplate? ItemTemplate
+    {
+        get => (DataTemplate?)GetValue(ItemTemplateProperty);
+        set => SetValue(ItemTemplateProperty, value);
+    }
+
     public object? SelectedItem
     {
         get => GetValue(SelectedItemProperty);
@@ -164,6 +180,13 @@ public class AutoSuggestBox : TextBox
     {
         add => AddHandler(SuggestionChosenEvent, value);
         remove => RemoveHandler(SuggestionChosenEvent, value);
+    }
+
+    private void UpdateListDisplay()
+    {
+        _list.ItemTemplate = null;
+        _list.DisplayMemberPath = ItemTemplate == null ? DisplayMember : null;
+        _list.ItemTemplate = ItemTemplate;
     }
 
     protected override void OnTextChanged(TextChangedEventArgs e)
@@ -200,7 +223,7 @@ public class AutoSuggestBox : TextBox
     protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
     {
         base.OnLostKeyboardFocus(e);
-        if (!_list.IsKeyboardFocusWithin)
+        if (e.NewFocus is not Visual focused || !_list.IsAncestorOf(focused))
             _popup.IsOpen = false;
     }
 
