@@ -5,7 +5,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
     #line hidden
     internal static class TypeInference
     {
-        public static void CreateMudTable_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<T> __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::MudBlazor.Breakpoint __arg2, int __seq3, global::System.Func<T, global::System.Boolean> __arg3, int __seq4, T __arg4, int __seq5, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg5, int __seq6, global::Microsoft.AspNetCore.Components.RenderFragment __arg6, int __seq7, global::Microsoft.AspNetCore.Components.RenderFragment __arg7, int __seq8, global::Microsoft.AspNetCore.Components.RenderFragment<T> __arg8, int __seq9, global::Microsoft.AspNetCore.Components.RenderFragment<T> __arg9, int __seq10, global::Microsoft.AspNetCore.Components.RenderFragment __arg10)
+        public static void CreateMudTable_0<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.Collections.Generic.IEnumerable<T>? __arg0, int __seq1, global::System.Boolean __arg1, int __seq2, global::MudBlazor.Breakpoint __arg2, int __seq3, global::System.Func<T, global::System.Boolean>? __arg3, int __seq4, T __arg4, int __seq5, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg5, int __seq6, global::Microsoft.AspNetCore.Components.RenderFragment? __arg6, int __seq7, global::Microsoft.AspNetCore.Components.RenderFragment? __arg7, int __seq8, global::Microsoft.AspNetCore.Components.RenderFragment<T>? __arg8, int __seq9, global::Microsoft.AspNetCore.Components.RenderFragment<T>? __arg9, int __seq10, global::Microsoft.AspNetCore.Components.RenderFragment? __arg10)
         {
         __builder.OpenComponent<global::MudBlazor.MudTable<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudTable<T>.Items), __arg0);
@@ -22,7 +22,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudTextField_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.String __arg0, int __seq1, global::MudBlazor.Adornment __arg1, int __seq2, global::System.String __arg2, int __seq3, global::MudBlazor.Size __arg3, int __seq4, global::System.String __arg4, int __seq5, T __arg5, int __seq6, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg6)
+        public static void CreateMudTextField_1<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, global::System.String? __arg0, int __seq1, global::MudBlazor.Adornment __arg1, int __seq2, global::System.String? __arg2, int __seq3, global::MudBlazor.Size __arg3, int __seq4, global::System.String? __arg4, int __seq5, T __arg5, int __seq6, global::Microsoft.AspNetCore.Components.EventCallback<T> __arg6)
         {
         __builder.OpenComponent<global::MudBlazor.MudTextField<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudTextField<T>.Label), __arg0);
@@ -35,7 +35,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudToggleItem_2<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2)
+        public static void CreateMudToggleItem_2<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudToggleItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudToggleItem<T>.Value), __arg0);
@@ -44,7 +44,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudToggleItem_3<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2)
+        public static void CreateMudToggleItem_3<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudToggleItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudToggleItem<T>.Value), __arg0);
@@ -53,7 +53,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudToggleItem_4<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2)
+        public static void CreateMudToggleItem_4<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, int __seq0, T __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudToggleItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudToggleItem<T>.Value), __arg0);
@@ -62,7 +62,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudListItem_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2, int __seq3, global::MudBlazor.Color __arg3)
+        public static void CreateMudListItem_5<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String? __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2, int __seq3, global::MudBlazor.Color __arg3)
         {
         __builder.OpenComponent<global::MudBlazor.MudListItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudListItem<T>.Text), __arg0);
@@ -72,7 +72,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudListItem_6<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2)
+        public static void CreateMudListItem_6<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String? __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudListItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudListItem<T>.Text), __arg0);
@@ -81,7 +81,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudListItem_7<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.Boolean? __arg2, int __seq3, global::System.String __arg3)
+        public static void CreateMudListItem_7<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String? __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.Boolean? __arg2, int __seq3, global::System.String? __arg3)
         {
         __builder.OpenComponent<global::MudBlazor.MudListItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudListItem<T>.Text), __arg0);
@@ -91,7 +91,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudListItem_8<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.Boolean? __arg2, int __seq3, global::System.String __arg3)
+        public static void CreateMudListItem_8<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String? __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.Boolean? __arg2, int __seq3, global::System.String? __arg3)
         {
         __builder.OpenComponent<global::MudBlazor.MudListItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudListItem<T>.Text), __arg0);
@@ -101,7 +101,7 @@ namespace __Blazor.SelreTia.Mobile.Pages.Contracts
         __builder.CloseComponent();
         }
 
-        public static void CreateMudListItem_9<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String __arg0, int __seq1, global::System.String __arg1, int __seq2, global::System.String __arg2)
+        public static void CreateMudListItem_9<T>(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder, int seq, T __syntheticArg0, int __seq0, global::System.String? __arg0, int __seq1, global::System.String? __arg1, int __seq2, global::System.String? __arg2)
         {
         __builder.OpenComponent<global::MudBlazor.MudListItem<T>>(seq);
         __builder.AddComponentParameter(__seq0, nameof(global::MudBlazor.MudListItem<T>.Text), __arg0);
