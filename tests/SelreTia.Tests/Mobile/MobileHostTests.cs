@@ -8,6 +8,7 @@ using SelreTia.Tests.Data;
 
 namespace SelreTia.Tests.Mobile;
 
+[Collection("KeyValueHelper")]
 public class MobileHostTests
 {
     [Fact]

@@ -11,6 +11,8 @@ using SelreTia.Tests.Data;
 
 namespace SelreTia.Tests.Mobile;
 
+// KeyValueHelper is static: classes that set it must not run in parallel.
+[Collection("KeyValueHelper")]
 public sealed class MobilePageTests : BunitContext, IAsyncLifetime
 {
     private readonly SqliteData _db = new();
