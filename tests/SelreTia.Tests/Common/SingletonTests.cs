@@ -8,9 +8,9 @@ public class SingletonTests
     [Fact]
     public void ZipCityStreets_IndexesStreetsAndCitiesPerFiveDigitZip()
     {
-        // streets.csv lives under LocalApplicationData, which follows XDG_DATA_HOME on Linux.
-        var dataHome = Directory.CreateTempSubdirectory().FullName;
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        // streets.csv lives under LocalApplicationData; an instance built before the file
+        // existed picks it up on the next access.
+        var dataHome = TestEnvironment.DataHome;
         Directory.CreateDirectory(Path.Combine(dataHome, "SelreTia"));
         File.WriteAllLines(Path.Combine(dataHome, "SelreTia", "streets.csv"),
         [
