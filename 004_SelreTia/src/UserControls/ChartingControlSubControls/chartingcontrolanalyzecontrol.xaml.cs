@@ -28,8 +28,7 @@ public partial class ChartingControlAnalyzeControl : UserControl
 
         PopulateComboBoxWithLast24Months();
 
-        // Setting index 0 fires SelectionChanged with no removed items, which the handler skips,
-        // so the current month is not pushed to the view model here.
+        // Setting index 0 fires SelectionChanged, so the chart opens on the current month.
         ComboBoxMonths.SelectedIndex = 0;
     }
 
@@ -48,9 +47,8 @@ public partial class ChartingControlAnalyzeControl : UserControl
 
     private void ComboBoxMonths_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        // Ignores the initial selection, where RemovedItems is empty, and any non-string item;
-        // only a change by the user reloads the month.
-        if (e.RemovedItems.Count <= 0 || ComboBoxMonths.SelectedItem is not string)
+        // Ignores any non-string item.
+        if (ComboBoxMonths.SelectedItem is not string)
         {
             return;
         }
