@@ -93,8 +93,11 @@ public partial class ContractList : UserControl
         DataContext = _contractViewModel;
     }
 
-    private void ShowPdfReportButton_Click(object sender, RoutedEventArgs e)
+    private async void ShowPdfReportButton_Click(object sender, RoutedEventArgs e)
     {
+        // The end-date report reads KB, Kto. and Stadt from the customer list, even before the
+        // customer tab was opened.
+        await _customerViewModel.LoadDataAsync(false);
         var contractList = _contractViewModel.GetContracts();
 
         // The report type depends on every loaded contract, not only the selected ones: a single
