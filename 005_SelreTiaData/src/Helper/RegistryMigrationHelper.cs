@@ -19,6 +19,9 @@ namespace SelreTia.Data.Helper
             _factory = factory;
         }
 
+        /// <summary>
+        /// App waits for this on the UI thread, so no await returns to the caller's context.
+        /// </summary>
         public static async Task MigrateRegistryToDatabase()
         {
             if (!OperatingSystem.IsWindows() || _factory == null)
@@ -26,7 +29,7 @@ namespace SelreTia.Data.Helper
 
             var target = new DatabaseTarget(_factory);
             foreach (var (key, value) in new RegistrySource().ReadAll())
-                await target.CopyAsync(key, value);
+                await target.CopyAsync(key, value).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -58,12 +61,12 @@ namespace SelreTia.Data.Helper
                 // DPAPI-encrypted per Windows user.
                 if (key == Keys.FenrotecPassword)
                 {
-                    if (await GetEncryptedValueAsync(key) == null)
-                        await SetEncryptedValueAsync(key, value);
+                    if (await GetEncryptedValueAsync(key).ConfigureAwait(false) == null)
+                        await SetEncryptedValueAsync(key, value).ConfigureAwait(false);
                 }
-                else if (await GetStringValueAsync(key) == null)
+                else if (await GetStringValueAsync(key).ConfigureAwait(false) == null)
                 {
-                    await SetStringValueAsync(key, value);
+                    await SetStringValueAsync(key, value).ConfigureAwait(false);
                 }
             }
         }
