@@ -40,7 +40,12 @@ public partial class UserDetailsControl : UserControl
 
         // On load, shows any access token that was already saved, so the QR code and link appear
         // without generating a new one.
-        Loaded += (s, e) => RefreshQrCode();
+        Loaded += (s, e) =>
+        {
+            RefreshQrCode();
+            // The switch shows an unlocked user as active.
+            UserActiveToggleSwitch.IsChecked = User?.IsLocked == false;
+        };
     }
 
     public event EventHandler<object>? OnOK;
@@ -167,8 +172,13 @@ public partial class UserDetailsControl : UserControl
     {
     }
 
+    /// <summary>
+    /// Switching a user off locks it; the change is saved with OK.
+    /// </summary>
     private void UserActiveToggleButton_OnClick(object sender, RoutedEventArgs e)
     {
+        if (User != null)
+            User.IsLocked = UserActiveToggleSwitch.IsChecked != true;
     }
 
     /// <summary>

@@ -18,6 +18,12 @@ public class CompanyColumnSeries : ColumnSeries<double?, CompanyBarGeometry, Lab
     /// <summary>Farbe der Anzahl in allen Säulen dieser Serie.</summary>
     public SKColor CountColor { get; init; }
 
+    public CompanyColumnSeries()
+    {
+        // Each measured bar takes the company, count and count colour it draws.
+        PointMeasured += OnPointMeasured;
+    }
+
     /// <summary>
     /// Miniatur der Serie: das Firmenlogo in der Füllfarbe.
     /// </summary>
