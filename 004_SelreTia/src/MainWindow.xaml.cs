@@ -149,7 +149,9 @@ namespace SelreTia
         {
             // "MainDialogHost" must match the Identifier of a DialogHost in the window's XAML, or
             // Show has no host to open in.
-            _ = await DialogHost.Show(new ContractTerminationControl(), "MainDialogHost");
+            // A fresh view model: the letter starts empty and can be filled in by hand.
+            var viewModel = ActivatorUtilities.CreateInstance<SelreTia.Common.ViewModels.ContractTerminationViewModel>(App.ServiceProvider);
+            _ = await DialogHost.Show(new ContractTerminationControl { ViewModel = viewModel }, "MainDialogHost");
         }
 
         private async void MainWindow_OnLoaded(object sender, RoutedEventArgs e)

@@ -162,7 +162,9 @@ namespace SelreTia.Models
                     await _pdfImportService.UpdatePdfImportAsync(importPdf);
 
                     // Contracts reference the PDF by file name, so the name must be carried over
-                    // or the link is lost.
+                    // or the link is lost. The contract list may not be loaded yet.
+                    if (_contractViewModel.Contracts is null)
+                        await _contractViewModel.LoadDataAsync();
                     var contract = _contractViewModel.GetContractByImportPdfFileName(oldFileName);
 
                     if (contract is not null)

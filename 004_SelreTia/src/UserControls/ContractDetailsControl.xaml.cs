@@ -183,9 +183,11 @@ namespace SelreTia.UserControls
             // The "..." button sits inside the item template, so its DataContext is the customer
             // of that row.
             if (!(sender is FrameworkElement element) || !(element.DataContext is Common.Models.Customer customer)) return;
-            var customerControl = new CustomerDetailsControl { Customer = customer };
+            // The dialog edits a copy; only OK stores the changes, as the customer list does.
+            var customerControl = new CustomerDetailsControl { Customer = customer.Clone() };
             var customerDialog = new UniversalDialog<CustomerDetailsControl>(customerControl, Window.GetWindow(this));
-            customerDialog.ShowDialog();
+            if (customerDialog.ShowDialog() == true && customerDialog.DialogResult is Common.Models.Customer changedCustomer)
+                _customerViewModel!.UpdateCustomer(changedCustomer.Id, changedCustomer);
         }
 
         private void CustomerListBox_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -521,6 +521,8 @@ namespace SelreTia.UserControls
                 path = KeyValueHelper.Instance.ImportPath;
                 var viewModel = new PdfFileInfoViewModel(path, "*.pdf");
                 await viewModel.AddPdfImportAsync(pdfImport);
+                // Renaming looks the import record up by this id.
+                currentPdfFileInfo.Id = pdfImport.UniqueIdentifier;
             }
 
             NewContractStackPanel.Visibility = Visibility.Collapsed;

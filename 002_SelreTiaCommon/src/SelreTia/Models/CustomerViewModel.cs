@@ -372,6 +372,7 @@ public class CustomerViewModel : INotifyPropertyChanged
             existingCustomer.PrivateNumber = updatedCustomer.PrivateNumber;
             existingCustomer.OfficeNumber = updatedCustomer.OfficeNumber;
             existingCustomer.BirthDate = updatedCustomer.BirthDate;
+            existingCustomer.TradeRegisterNumber = updatedCustomer.TradeRegisterNumber;
             existingCustomer.Note = updatedCustomer.Note;
             existingCustomer.UpdateDate = DateTime.Now;
             
