@@ -687,6 +687,8 @@ public partial class Config : UserControl
         using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
         {
             response.EnsureSuccessStatusCode();
+            // %LocalAppData%\SelreTia does not exist yet on a fresh installation.
+            Directory.CreateDirectory(Path.GetDirectoryName(localPath)!);
 
             if (response.Headers.Contains("ETag"))
             {
