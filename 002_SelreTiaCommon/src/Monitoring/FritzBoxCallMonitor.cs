@@ -86,6 +86,9 @@ public class FritzBoxCallMonitor
                         break;
 
                     var data = await readTask;
+                    // null: the box has closed the connection; the handlers below report it and restart.
+                    if (data == null)
+                        throw new IOException("Die FRITZ!Box hat die Verbindung beendet.");
                     if (!string.IsNullOrEmpty(data))
                     {
                         _lastMessageTime = DateTime.Now; // <-- Bei jeder Nachricht aktualisieren!

@@ -452,11 +452,6 @@ public class ContractViewModel : INotifyPropertyChanged
             FromDate = quarterBeforePreviousStart;
             ToDate = quarterBeforePreviousStart.AddMonths(3).AddDays(-1);
         }
-        else
-        {
-            FromDate = null;
-            ToDate = null;
-        }
         _isProgrammaticUpdate = false;
     }
 

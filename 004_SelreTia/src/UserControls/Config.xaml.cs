@@ -450,7 +450,7 @@ public partial class Config : UserControl
             // Ansichten frisch aus der Datenbank laden, damit importierte Datensätze sofort sichtbar sind.
             try
             {
-                await _customerViewModel.LoadDataAsync();
+                await _customerViewModel.LoadDataAsync(true);
                 await _contractViewModel.LoadDataAsync();
                 await App.ServiceProvider.GetRequiredService<UserViewModel>().LoadAsync();
             }

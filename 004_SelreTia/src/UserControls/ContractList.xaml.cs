@@ -110,7 +110,7 @@ public partial class ContractList : UserControl
 
         if (vodafoneFound)
         {
-            // Only NewContract and Extension contracts go into the end-date report; CreatePdf then
+            // Only Mobilfunk and VVL contracts go into the end-date report; CreatePdf then
             // keeps only those with IsSelected set.
             var list = contractList.Where(c => c.ContractType == ContractType.Mobilfunk || c.ContractType == ContractType.VVL)
                 .ToList();

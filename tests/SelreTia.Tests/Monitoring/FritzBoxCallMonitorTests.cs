@@ -10,11 +10,11 @@ public class FritzBoxCallMonitorTests
     [Fact]
     public async Task CallMonitorLines_RaiseTheirEventsWithTheNumber()
     {
-        var events = await RunAgainstLoopbackBox(4,
+        var events = await RunAgainstLoopbackBox(4, [
             "25.01.25 14:52:14;RING;0;01701234567;0301234567;SIP0;",
             "25.01.25 14:52:20;CONNECT;0;1;01701234567;",
             "25.01.25 14:53:10;DISCONNECT;0;50;",
-            "25.01.25 14:53:49;CALL;2;4;0301234567;0897654321;SIP0;");
+            "25.01.25 14:53:49;CALL;2;4;0301234567;0897654321;SIP0;"]);
 
         Assert.Equal(["RING 01701234567", "CONNECT 01701234567", "DISCONNECT", "CALL 0897654321"], events);
     }
@@ -22,18 +22,26 @@ public class FritzBoxCallMonitorTests
     [Fact]
     public async Task LineTooShortForItsEvent_ReachesMonitorError_AndTheNextLineIsRead()
     {
-        var events = await RunAgainstLoopbackBox(2,
+        var events = await RunAgainstLoopbackBox(2, [
             "25.01.25 14:53:49;CALL;2;4;",
-            "25.01.25 14:52:14;RING;0;01701234567;0301234567;SIP0;");
+            "25.01.25 14:52:14;RING;0;01701234567;0301234567;SIP0;"]);
 
         Assert.Equal(["ERROR IndexOutOfRangeException", "RING 01701234567"], events);
     }
 
+    [Fact]
+    public async Task BoxClosesTheConnection_ReachesMonitorError()
+    {
+        var events = await RunAgainstLoopbackBox(2, ["25.01.25 14:52:14;RING;0;01701234567;0301234567;SIP0;"], closeAfterLines: true);
+
+        Assert.Equal(["RING 01701234567", "ERROR IOException"], events);
+    }
+
     /// <summary>
     /// Connects a monitor to a listener on loopback, sends the lines as the box would and collects
-    /// the first <paramref name="count"/> events.
+    /// the first <paramref name="count"/> events; closes the connection after them when asked.
     /// </summary>
-    private static async Task<List<string>> RunAgainstLoopbackBox(int count, params string[] lines)
+    private static async Task<List<string>> RunAgainstLoopbackBox(int count, string[] lines, bool closeAfterLines = false)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -50,6 +58,8 @@ public class FritzBoxCallMonitorTests
         await using var writer = new StreamWriter(box.GetStream()) { NewLine = "\r\n", AutoFlush = true };
         foreach (var line in lines)
             await writer.WriteLineAsync(line);
+        if (closeAfterLines)
+            box.Close();
 
         var events = new List<string>();
         while (events.Count < count && raised.TryTake(out var item, TimeSpan.FromSeconds(10)))
