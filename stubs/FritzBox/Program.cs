@@ -1,11 +1,10 @@
-// Platzhalter für den Anrufmonitor der FRITZ!Box (TCP-Port 1012): lauscht auf 127.0.0.1 und sendet jede Zeile der Standardeingabe oder einer Datei an den verbundenen FritzBoxCallMonitor.
+// Platzhalter für den Anrufmonitor der FRITZ!Box (TCP-Port 1012): lauscht auf 127.0.0.1 und sendet jede Zeile der Standardeingabe an den verbundenen FritzBoxCallMonitor.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
-// Aufruf: FritzBox [Port] [Datei]; ohne Port 1012, ohne Datei die Standardeingabe.
+// Aufruf: FritzBox [Port]; ohne Port 1012.
 var port = args.Length > 0 ? int.Parse(args[0]) : 1012;
-var file = args.Length > 1 ? args[1] : null;
 var clients = new List<NetworkStream>();
 
 var listener = new TcpListener(IPAddress.Loopback, port);
@@ -23,19 +22,11 @@ _ = Task.Run(async () =>
     }
 });
 
-foreach (var input in file != null ? File.ReadLines(file) : ReadConsole())
+while (Console.ReadLine() is { } input)
 {
     var line = input.Trim();
     if (line.Length == 0)
         continue;
-
-    if (file != null)
-    {
-        // Zeilen aus einer Datei gehen erst nach dem Verbinden und im Abstand von zwei Sekunden hinaus, wie bei einem echten Gespräch.
-        while (clients.Count == 0)
-            await Task.Delay(200);
-        await Task.Delay(2000);
-    }
 
     // Wie die Box: Datum und Uhrzeit vorn; fehlen sie, setzt der Platzhalter die aktuelle Zeit ein.
     if (!char.IsDigit(line[0]))
@@ -59,14 +50,4 @@ foreach (var input in file != null ? File.ReadLines(file) : ReadConsole())
 
         Console.WriteLine($"{line} -> {clients.Count} Monitor(e)");
     }
-}
-
-// Nach dem Ende der Datei bleiben die Verbindungen offen, bis der Platzhalter beendet wird (Strg+C).
-if (file != null)
-    await Task.Delay(Timeout.Infinite);
-
-static IEnumerable<string> ReadConsole()
-{
-    while (Console.ReadLine() is { } line)
-        yield return line;
 }

@@ -25,7 +25,7 @@ app.MapPost("/scan/{sessionId}", async (string sessionId, HttpRequest request, I
 });
 app.Run();
 
-// Einfache Seite: der gescannte Text wird eingegeben oder, wo der Browser BarcodeDetector kennt, von der Kamera eingetragen und an die eigene Adresse gesendet.
+// Einfache Seite: der gescannte Text wird eingegeben und an die eigene Adresse gesendet.
 static IResult ScanPage(string? message) => Results.Content($$"""
     <!DOCTYPE html>
     <html lang="de">
@@ -33,26 +33,10 @@ static IResult ScanPage(string? message) => Results.Content($$"""
     <body>
     <h1>Code scannen</h1>
     <p>{{WebUtility.HtmlEncode(message)}}</p>
-    <video id="video" hidden playsinline style="width:100%"></video>
     <form method="post">
       <input id="text" name="text" autocomplete="off" style="width:100%">
       <button type="submit">Senden</button>
     </form>
-    <script>
-      if ('BarcodeDetector' in window && navigator.mediaDevices) {
-        const video = document.getElementById('video');
-        navigator.mediaDevices.getUserMedia({ video: { facingMode: 'environment' } }).then(async stream => {
-          video.srcObject = stream;
-          video.hidden = false;
-          await video.play();
-          const detector = new BarcodeDetector();
-          setInterval(async () => {
-            const codes = await detector.detect(video);
-            if (codes.length > 0) document.getElementById('text').value = codes[0].rawValue;
-          }, 500);
-        }).catch(() => {});
-      }
-    </script>
     </body>
     </html>
     """, "text/html; charset=utf-8");
