@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Models;
 
@@ -56,5 +57,32 @@ public class HelperRuleTests
     public void Salutation_IsNormalisedOrDropped(string input, string expected)
     {
         Assert.Equal(expected, SalutationHelper.Normalize(input));
+    }
+
+    [Fact]
+    public void InactivityTimer_CountsDownElapsesAndRestartsOnInput()
+    {
+        using var timer = new InactivityTimer();
+        var events = new BlockingCollection<string>();
+        var ticks = 0;
+        timer.SecondsCounterTimerElapsedInt += (_, seconds) =>
+        {
+            // Input after the first tick starts the countdown again from the full time.
+            if (ticks++ == 0)
+                timer.OnUserInteraction(this, EventArgs.Empty);
+            events.Add(seconds.ToString());
+        };
+        timer.InactivityTimerElapsed += (_, _) =>
+        {
+            events.Add("abgelaufen");
+            timer.OnUserInteraction(this, EventArgs.Empty);
+        };
+
+        timer.Start(3, 1);
+
+        var seen = new List<string>();
+        while (seen.Count < 6 && events.TryTake(out var item, TimeSpan.FromSeconds(5)))
+            seen.Add(item);
+        Assert.Equal(["-1", "-1", "1", "0", "abgelaufen", "-1"], seen);
     }
 }

@@ -1,9 +1,8 @@
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Infrastructure;
-using Microsoft.EntityFrameworkCore.Migrations;
-using Microsoft.EntityFrameworkCore.Migrations.Operations;
+using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.Models;
+using SelreTia.Data;
 using SelreTia.Data.Helper;
 
 namespace SelreTia.Tests.Data;
@@ -17,14 +16,11 @@ public sealed class MaintenanceTests : IDisposable
     public void Dispose() => _db.Dispose();
 
     [Fact]
-    public void InitialCreateMigration_CreatesEveryTableOfTheModel()
+    public void Migrations_MatchTheSqlServerModel()
     {
-        using var context = _db.Factory.CreateDbContext();
-        var migrations = context.GetService<IMigrationsAssembly>();
-        var initialCreate = migrations.CreateMigration(Assert.Single(migrations.Migrations).Value, "Microsoft.EntityFrameworkCore.SqlServer");
+        using var context = new AppDbContext(new DbContextOptionsBuilder<AppDbContext>().UseSqlServer().Options);
 
-        var created = initialCreate.UpOperations.OfType<CreateTableOperation>().Select(t => t.Name);
-        Assert.Equal(context.Model.GetEntityTypes().Select(e => e.GetTableName()).Order(), created.Order());
+        Assert.False(context.Database.HasPendingModelChanges());
     }
 
     [Fact]
@@ -62,6 +58,23 @@ public sealed class MaintenanceTests : IDisposable
         Assert.Equal(("/daten/pdfs", "SelreTia"), rows["SelreTia.ImportPath"]);
         Assert.Equal(("IoT;;;Daten S", "SelreTia"), rows["SelreTia.NotCountableTarifs"]);
         Assert.Equal(("4", "SelreTia"), rows["SelreTia.ContractExtensionMonthTime"]);
+    }
+
+    [Fact]
+    public async Task IgnoreZones_SavedThroughTheStore_AreReadBackEqual()
+    {
+        DbKeyValueHelperBase.SetDbContextFactory(_db.Factory);
+        KeyValueHelper.SetImplementation(DbKeyValueHelper.Instance);
+        var manager = IgnoreProfileStores.SelreTia.Load();
+        manager.IgnoreProfileList[0].IgnoreSections = [new RectangleDimension { X1 = 12.5, Y1 = 20, X2 = 580, Y2 = 96.25 }];
+
+        IgnoreProfileStores.SelreTia.Save(manager);
+
+        var profile = Assert.Single(IgnoreProfileStores.SelreTia.Load().IgnoreProfileList);
+        Assert.Equal(manager.IgnoreProfileList[0].Guid, profile.Guid);
+        Assert.Equal([(12.5, 20.0, 580.0, 96.25)], profile.IgnoreSections.Select(s => (s.X1, s.Y1, s.X2, s.Y2)));
+        await using var context = await _db.Factory.CreateDbContextAsync();
+        Assert.True(await context.KeyValue.AnyAsync(k => k.Key == "SelreTia.IgnoreProfileManager"));
     }
 
     [Fact]

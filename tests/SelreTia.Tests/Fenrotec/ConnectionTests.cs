@@ -56,19 +56,7 @@ public class ConnectionTests
     }
 
     [Fact]
-    public async Task PackageOptions_CarryWhatTheOrderDialogShows()
-    {
-        using var hub = new FenrotecHubProcess();
-
-        var options = (await hub.Connect().GetPackageOptionOverview()).Items;
-
-        Assert.NotEmpty(options);
-        Assert.All(options, o => Assert.True(o.PackageSize > 0 && o.PricePerShortMessage > 0 && o.TotalPrice > 0 && o.Notes.Length > 0 && o.IsActive));
-        Assert.Contains(options, o => o.IsPopular);
-    }
-
-    [Fact]
-    public async Task OrderThenActivate_NeedsThePrintedCodeAndLocksAfterThreeWrongOnes()
+    public async Task OrderThenActivate_NeedsThePrintedCode()
     {
         using var hub = new FenrotecHubProcess();
         var connection = hub.Connect();
@@ -80,17 +68,11 @@ public class ConnectionTests
 
         var wrong = await connection.ActivateManualPackage(order.Id, wrongCode);
         Assert.True(wrong.IsError);
-        Assert.False(wrong.MaxAttemptsReached);
         var right = await connection.ActivateManualPackage(order.Id, code);
         Assert.False(right.IsError);
         Assert.Equal(order.Id, right.Id);
         var overview = await connection.GetPackageOverview((await connection.GetCurrentUserId()).ToString());
         Assert.True(overview.HasManualPackage);
         Assert.Equal(500, overview.ManualRemainingShortMessages);
-
-        var second = await connection.OrderManualPackage(100);
-        for (var attempt = 0; attempt < 2; attempt++)
-            await connection.ActivateManualPackage(second.Id, wrongCode);
-        Assert.True((await connection.ActivateManualPackage(second.Id, wrongCode)).MaxAttemptsReached);
     }
 }

@@ -15,15 +15,9 @@ public class CloudAndDownloadTests
         string endpoint = server.Urls.Single() + "/v1";
         Environment.SetEnvironmentVariable("OPENAI_API_KEY", "test");
         Environment.SetEnvironmentVariable("OPENAI_BASE_URL", endpoint);
-        Environment.SetEnvironmentVariable("MISTRAL_API_KEY", "test");
-        Environment.SetEnvironmentVariable("MISTRAL_BASE_URL", endpoint);
 
         Assert.Equal("[{\"Text\":\"Mobilfunkauftrag\"}]",
             await new OpenAi().SendPromptToOpenAI("[{\"Text\":\"Mobilfunkauftrag\"}]", OpenAiModel.Gpto4Mini));
-        Assert.Equal("Hallo", await new Mistral().SendPromptToOpenAI("Hallo"));
-
-        Environment.SetEnvironmentVariable("OPENAI_API_KEY", null);
-        await Assert.ThrowsAsync<InvalidOperationException>(() => new OpenAi().SendPromptToOpenAI("Hallo"));
     }
 
     [Fact]

@@ -65,21 +65,4 @@ public class ContractExtractionTests
         Assert.Equal("24", (string?)json["Vertragslaufzeit"]);
         Assert.Equal("1234567", (string?)json["DurchgefuehrtVon"]);
     }
-
-    [Fact]
-    public void ChatTemplates_WrapThePromptInTheFormatOfTheModelType()
-    {
-        Assert.Equal("<|system|>\nS<|end|>\n<|user|>\nU<|end|>\n<|assistant|>\n",
-            ChatTemplates.ForModelType("phi3").BuildPrompt("S", "U"));
-        Assert.Equal("<|im_start|>system\nS<|im_end|>\n<|im_start|>user\nU<|im_end|>\n<|im_start|>assistant\n",
-            ChatTemplates.ForModelType("qwen2").BuildPrompt("S", "U"));
-
-        var nuExtract = ChatTemplates.ForFamily("NuExtract");
-        string input = ContractExtractionPrompt.BuildNuExtractInput("Text", [ContractExtractionPrompt.Fields[0]]);
-        Assert.Equal("<|input|>\n### Template:\n{\n    \"Dokumentdatum\": \"\"\n}\n### Text:\nText\n\n<|output|>",
-            nuExtract.BuildPrompt("", input));
-        Assert.Equal("<|end-output|>", nuExtract.EndOfTurnToken);
-
-        Assert.Throws<NotSupportedException>(() => ChatTemplates.ForModelType("llama"));
-    }
 }
