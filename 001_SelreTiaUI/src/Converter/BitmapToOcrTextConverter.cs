@@ -91,7 +91,7 @@ public class BitmapToOcrTextConverter
             do
             {
                 if (iter.IsAtBeginningOf(PageIteratorLevel.Block)) sb.AppendFormat("<BLOCK>");
-                sb.AppendFormat(iter.GetText(PageIteratorLevel.Word));
+                sb.Append(iter.GetText(PageIteratorLevel.Word));
                 sb.AppendFormat(" ");
 
                 if (iter.IsAtFinalOf(PageIteratorLevel.TextLine, PageIteratorLevel.Word)) sb.AppendLine();

@@ -70,9 +70,9 @@ public static class PdfToBitmapConverter
                         dc.DrawText(ft, new Point(x, y));
                     }
 
-                    // The error image uses the same dpi as rendered pages so both match in pixel
-                    // density.
-                    var errorBitmap = new RenderTargetBitmap(width, height, dpi, dpi, PixelFormats.Pbgra32);
+                    // The visual is laid out in pixels of the page size, so it is rendered at 96 dpi,
+                    // where one unit is one pixel.
+                    var errorBitmap = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
                     errorBitmap.Render(errorVisual);
                     errorBitmap.Freeze();
 

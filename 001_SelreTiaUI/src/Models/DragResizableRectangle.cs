@@ -346,6 +346,7 @@ public class DragResizableRectangle
 
     public void Remove()
     {
+        HideHandles();
         _canvas.Children.Remove(_rectangle);
         
         RectangeUpdate?.Invoke();

@@ -92,9 +92,7 @@ public class DialogService : IDialogService
         // Create and show the dialog
         var dialog = new ContractTerminationControl();
         dialog.ViewModel = viewModel;
-        // This overload is called without await, so the dialog may appear before the update
-        // finishes.
-        viewModel.Update(customer);
+        await viewModel.Update(customer);
         // Show the dialog and wait for the result
         var result = await DialogHost.Show(dialog, "MainDialogHost");
         
@@ -122,6 +120,7 @@ public class DialogService : IDialogService
     public Task<string?> ShowPromptDialogAsync(string message, string defaultValue = "")
     {
         var dialog = new PromptDialog { PromptText = defaultValue };
+        dialog.MessageTextBlock.Text = message;
         var result = dialog.ShowDialog();
         // Yields null when cancelled, so an empty string stays a valid confirmed answer.
         return Task.FromResult(result == true && dialog.IsConfirmed ? dialog.PromptText : null);

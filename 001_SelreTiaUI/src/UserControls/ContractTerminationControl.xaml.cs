@@ -171,7 +171,7 @@ public partial class ContractTerminationControl : UserControl
             return;
         }
 
-        if (e.Key == Key.Tab && e.KeyStates == KeyStates.Toggled)
+        if (e.Key == Key.Tab)
         {
             if (_isLeftShiftPressed)
             {

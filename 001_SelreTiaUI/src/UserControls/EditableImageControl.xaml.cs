@@ -146,7 +146,13 @@ namespace SelreTia.UI.UserControls
                 control.OcrHtml = "";
                 control.OcrDataEntities?.Clear();
                 control.DeleteAllRectangles();
-                if (bitmapList.Count == 0) return;
+                if (bitmapList.Count == 0)
+                {
+                    // An empty document clears the old page, the page list and the suffix.
+                    control.image.Source = null;
+                    control.UpdatePagesComboBox();
+                    return;
+                }
 
                 control.SetImageSource(bitmapList[0]);
                 control.UpdatePagesComboBox();

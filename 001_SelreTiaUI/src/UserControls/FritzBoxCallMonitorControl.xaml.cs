@@ -49,6 +49,12 @@ namespace SelreTia.UI.UserControls
         /// </summary>
         private string _callConnectedPhoneNumber = "";
 
+        /// <summary>
+        /// Completes once the incoming or outgoing handler has looked up the caller, written the
+        /// history entry and shown its card. Connect and disconnect wait for it.
+        /// </summary>
+        private Task _callStarted = Task.CompletedTask;
+
         public FritzBoxCallMonitorControl()
         {
             InitializeComponent();
@@ -184,6 +190,8 @@ namespace SelreTia.UI.UserControls
             CloseNotification(_callDisconnected);
 
             _callConnectedPhoneNumber = e.PhoneNumber;
+            var callStarted = new TaskCompletionSource();
+            _callStarted = callStarted.Task;
 
             _callConnectedCustomer = await GetCustomer(_callConnectedPhoneNumber);
 
@@ -219,14 +227,16 @@ namespace SelreTia.UI.UserControls
             , areaName: "WindowArea"
             , expirationTime: TimeSpan.MaxValue //Muss sein!!! sonst stürzt er bei Answer ab.
             );
+            callStarted.SetResult();
         }
 
         /// <summary>
         /// There is no lookup here. The customer and number are the ones found by the preceding
-        /// incoming or outgoing call handler.
+        /// incoming or outgoing call handler, which is waited for.
         /// </summary>
-        private void Monitor_CallConnected(object? sender, CallEventArgs e)
+        private async void Monitor_CallConnected(object? sender, CallEventArgs e)
         {
+            await _callStarted;
             CloseNotification(_callIncoming);
             CloseNotification(_callOutgoing);
             CloseNotification(_callDisconnected);
@@ -255,6 +265,7 @@ namespace SelreTia.UI.UserControls
 
         private async void Monitor_CallDisconnected(object? sender, CallEventArgs e)
         {
+            await _callStarted;
             CloseNotification(_callConnected);
             CloseNotification(_callIncoming);
             CloseNotification(_callOutgoing);
@@ -336,6 +347,8 @@ namespace SelreTia.UI.UserControls
             CloseNotification(_callDisconnected);
 
             _callConnectedPhoneNumber = e.PhoneNumber;
+            var callStarted = new TaskCompletionSource();
+            _callStarted = callStarted.Task;
 
             _callConnectedCustomer = await GetCustomer(_callConnectedPhoneNumber);
             string customerName = _callConnectedCustomer != null ? _callConnectedCustomer.FirstName + " " + _callConnectedCustomer.LastName : "";
@@ -365,6 +378,7 @@ namespace SelreTia.UI.UserControls
             , areaName: "WindowArea"
             , expirationTime: TimeSpan.MaxValue
             );
+            callStarted.SetResult();
         }
 
         /// <summary>

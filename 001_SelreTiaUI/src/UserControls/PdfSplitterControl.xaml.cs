@@ -104,8 +104,16 @@ public partial class PdfSplitterControl : UserControl
         {
             // Rendering at 300 dpi runs off the UI thread so the window stays responsive. The
             // bitmaps are kept for both the preview and OCR.
-            _pageImages = await Task.Run(() =>
+            var pageImages = await Task.Run(() =>
                 PdfToBitmapConverter.GetImages(pdfPath, 300));
+
+            // The previous document's rows, preview and bitmaps are dropped before OCR starts, so
+            // no row can show or touch a page of either document meanwhile.
+            PageListDataGrid.ItemsSource = null;
+            PreviewImage.Source = null;
+            _pageEntries = new List<PdfPageEntry>();
+            _pageImages.ForEach(image => image.Dispose());
+            _pageImages = pageImages;
 
             if (_pageImages.Count == 0)
             {

@@ -243,11 +243,7 @@ namespace SelreTia.Common.ViewModels
             await Update(customer, contract);
         }
 
-        /// <summary>
-        /// async void: the caller cannot await it or catch its exceptions, so contract loading
-        /// finishes after this returns.
-        /// </summary>
-        public async void Update(Customer customer)
+        public async Task Update(Customer customer)
         {
             await Update(customer, null);
         }

@@ -71,6 +71,9 @@ public partial class BonusTargetEditDialog : Window
         Title = "Bonus-Ziel bearbeiten";
 
         MonthComboBox.SelectedValue = row.PeriodStart.Month;
+        // The year is locked, so the list holds only the row's year, which may lie outside the
+        // usual range.
+        YearComboBox.ItemsSource = new List<int> { row.PeriodStart.Year };
         YearComboBox.SelectedItem = row.PeriodStart.Year;
         YearComboBox.IsEnabled = false;
 
@@ -196,9 +199,13 @@ public partial class BonusTargetEditDialog : Window
         if (QuarterRadio.IsChecked == true)
         {
             SelectedPeriodType = BonusPeriodType.Quarter;
-            // The XAML preselects index 0; if the selection is cleared the index is -1, and the
-            // start month would be -2.
+            // The XAML preselects index 0; a selection cleared with Ctrl+click gives -1.
             int quarter = QuarterListBox.SelectedIndex; // 0-3
+            if (quarter < 0)
+            {
+                MessageBox.Show("Bitte Quartal auswählen.", "Validierung", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             // Quarter index to first month: 2 gives 7, July.
             startMonth = quarter * 3 + 1;
         }
@@ -206,6 +213,11 @@ public partial class BonusTargetEditDialog : Window
         {
             SelectedPeriodType = BonusPeriodType.HalfYear;
             int halfYear = HalfYearListBox.SelectedIndex; // 0-1
+            if (halfYear < 0)
+            {
+                MessageBox.Show("Bitte Halbjahr auswählen.", "Validierung", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             // Index 1 gives month 7.
             startMonth = halfYear * 6 + 1;
         }

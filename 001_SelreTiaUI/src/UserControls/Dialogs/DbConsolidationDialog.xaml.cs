@@ -146,9 +146,9 @@ namespace SelreTia.UI.UserControls.Dialogs
                 {
                     try
                     {
-                        // Each selection starts a new import without cancelling the previous one,
-                        // so fast clicking can leave an older PDF shown last.
-                        await PdfImageControl.ImportPdf(fullPath);
+                        // An import whose row is no longer selected when rendering ends is
+                        // dropped, so fast clicking cannot leave an older PDF shown last.
+                        await PdfImageControl.ImportPdf(fullPath, () => ConsolidationDataGrid.SelectedItem == selectedItem);
                         StatusTextBlock.Text = "";
                     }
                     catch (Exception ex)
@@ -180,9 +180,10 @@ namespace SelreTia.UI.UserControls.Dialogs
             // included in the next save.
             if (editDialog.ShowDialog() == true && editDialog.IsSaved)
             {
-                // RemainingNote is left as is, so a note cleaned earlier by device consolidation
-                // still wins over this edited Note at save time.
+                // RemainingNote is cleared, so the edited Note wins over a note cleaned earlier by
+                // device consolidation at save time.
                 selectedItem.Note = editDialog.Note;
+                selectedItem.RemainingNote = null;
                 selectedItem.DeviceDescription = editDialog.DeviceDescription;
                 selectedItem.DeviceNumber = editDialog.DeviceNumber;
                 selectedItem.ContractOptions = editDialog.ContractOptions;

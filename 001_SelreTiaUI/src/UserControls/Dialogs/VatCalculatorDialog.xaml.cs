@@ -174,11 +174,9 @@ namespace SelreTia.UI.UserControls.Dialogs
             // Calculate total gross amount
             if (decimal.TryParse(GrossAmountMonthlyBasicFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross1))
                 totalGross += gross1;
-            // The full one-off connection gross is added here, while the total net holds only a
-            // 24th of its net; the gross and net totals therefore mix a one-off amount with
-            // monthly ones.
+            // Like the total net, the total gross holds only a 24th of the one-off connection fee.
             if (decimal.TryParse(GrossAmountConnectionFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross2))
-                totalGross += gross2;
+                totalGross += gross2 / 24;
             if (decimal.TryParse(GrossAmountOnlineschutzTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross3))
                 totalGross += gross3;
             if (decimal.TryParse(GrossAmountOnlineschutzPlusTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross4))
