@@ -10,8 +10,8 @@ public static class ApiExceptionExtensions
     /// </summary>
     public static string GetDetail(this ApiException apiException)
     {
-        // Falls back to the exception message when the body is empty, is not JSON, or has no
-        // "detail" property.
+        // Falls back to the exception message when the body is empty, is not a JSON object, or has
+        // no "detail" string.
         if (string.IsNullOrEmpty(apiException.Response))
         {
             return apiException.Message;
@@ -23,11 +23,11 @@ public static class ApiExceptionExtensions
             if (doc.RootElement.TryGetProperty("detail", out var detailElement))
             {
                 // A "detail" that is not a JSON string makes GetString throw
-                // InvalidOperationException, which this catch does not handle.
+                // InvalidOperationException, as does a body that is not an object.
                 return detailElement.GetString() ?? apiException.Message;
             }
         }
-        catch (JsonException)
+        catch (Exception ex) when (ex is JsonException or InvalidOperationException)
         {
             // Falls Parsing fehlschlägt, gib die ursprüngliche Message zurück
         }

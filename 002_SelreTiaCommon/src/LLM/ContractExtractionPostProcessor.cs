@@ -38,7 +38,7 @@ public static class ContractExtractionPostProcessor
     ];
 
     private static readonly Regex NumericDate =
-        new(@"^(?<day>\d{1,2})[.\-/ ]{1,2}(?<month>\d{1,2})[.\-/ ]{1,2}(?<year>\d{2}|\d{4})$",
+        new(@"^(?<day>\d{1,2})[.\-/ ]{1,3}(?<month>\d{1,2})[.\-/ ]{1,3}(?<year>\d{2}|\d{4})$",
             RegexOptions.Compiled);
 
     /// <summary>

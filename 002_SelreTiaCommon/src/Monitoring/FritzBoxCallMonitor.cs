@@ -101,7 +101,7 @@ public class FritzBoxCallMonitor
         {
             OnMonitorError(new Exception($"Die Verbindung wurde regulär durch Cancellation beendet. " +
                                          $"AutoRestart in {_autoRestartInSeconds} Sekunden."));
-            await Restart(_autoRestartInSeconds);
+            _ = Restart(_autoRestartInSeconds);
         }
         catch (SocketException ex)
         {
@@ -110,12 +110,12 @@ public class FritzBoxCallMonitor
             {
                 OnMonitorError(new Exception($"Verbindung zur FRITZ!Box konnte nicht hergestellt werden! " +
                                              $"AutoRestart in {_autoRestartInSeconds} Sekunden."));
-                await Restart(_autoRestartInSeconds);
+                _ = Restart(_autoRestartInSeconds);
                 return;
             }
 
             OnMonitorError(ex);
-            await Restart(_autoRestartInSeconds);
+            _ = Restart(_autoRestartInSeconds);
         }
         catch (Exception ex)
         {
@@ -129,12 +129,12 @@ public class FritzBoxCallMonitor
                 OnMonitorError(ex);
             }
 
-            await Restart(_autoRestartInSeconds);
+            _ = Restart(_autoRestartInSeconds);
         }
         finally
         {
-            // The flag is cleared only after any restart awaited above has finished, so a
-            // restarted session can lose its running flag here.
+            // A restart scheduled above is not awaited, so failed attempts do not nest; the flag is
+            // cleared now and set again when the restart begins.
             _isRunning = false;
             // KEIN await Task.Delay, KEIN Restart hier!
         }

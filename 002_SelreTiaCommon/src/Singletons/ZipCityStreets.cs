@@ -43,9 +43,9 @@ public class ZipCityStreets
         }
 
         // Skips the header line. Columns are street, zip and city, split on plain commas, so
-        // quoted fields are not supported.
+        // quoted fields are not supported. A line with fewer fields, such as a blank one, is skipped.
         var cityStreets = File.ReadAllLines(_streetCsvPath).Skip(1).Select(x => x.Split(','))
-            .ToList();
+            .Where(x => x.Length >= 3).ToList();
 
         foreach (var cityStreet in cityStreets)
         {

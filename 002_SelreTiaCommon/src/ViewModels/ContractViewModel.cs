@@ -221,9 +221,16 @@ public class ContractViewModel : INotifyPropertyChanged
             _latestContractByNumber = null;
 
             if (_contracts != null)
+            {
                 _contracts.CollectionChanged += OnContractsCollectionChanged;
+                // The filtered view and the status follow the new collection, as after a load.
+                _filteredContracts = CollectionViewSource.GetDefaultView(_contracts);
+                _filteredContracts.Filter = FilterContracts;
+                UpdateStatus();
+            }
 
             OnPropertyChanged(nameof(Contracts));
+            OnPropertyChanged(nameof(FilteredContracts));
         }
     }
 

@@ -47,10 +47,10 @@ namespace SelreTia.Common.ViewModels
 
         public async Task LoadAsync()
         {
-            // The list is cleared before the await, so it stays empty while loading. Old items
-            // keep their PropertyChanged handler.
-            Users.Clear();
+            // The list is cleared after the await, so two overlapping loads list each user once.
+            // Old items keep their PropertyChanged handler.
             var users = await _userService.GetAllAsync();
+            Users.Clear();
             foreach (var u in users)
             {
                 // The handler is attached before the user is added, so edits to any listed user

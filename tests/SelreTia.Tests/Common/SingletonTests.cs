@@ -17,6 +17,7 @@ public class SingletonTests
             "street,zip,city",
             "Hauptstraße,10115,Berlin",
             "Gartenweg,10115,Berlin",
+            "",
             "Hauptstraße,10115,Berlin",
             "Dorfstraße,1234,Nirgendwo",
             "Am Markt,0abcd,Irgendwo"

@@ -1,5 +1,6 @@
 using SelreTia.Common.Interfaces;
 using SelreTia.Common.Models;
+using SelreTia.Common.ViewModels;
 
 namespace SelreTia.Tests.Data;
 
@@ -24,6 +25,19 @@ public sealed class UserServiceTests : IDisposable
         Assert.Equal(["Adler", "Berger", "Zander"], all.Select(u => u.LastName));
         Assert.Equal("Filiale Mitte", all[2].Note);
         Assert.Equal([new KeyValuePair<string, string>("V2", "Ida Zander")], await Users.GetUserSalesNumbersAsync());
+
+        // Two refreshes of the user list that overlap leave each user listed once. Off the test's
+        // scheduler, each answer finishes its refresh on this thread, one after the other, as on
+        // the UI thread.
+        var held = new HeldUserList();
+        var list = new UserViewModel(held);
+        await Task.Run(async () =>
+        {
+            var refreshes = Task.WhenAll(list.LoadAsync(), list.LoadAsync());
+            held.Requests.ForEach(request => request.SetResult(all));
+            await refreshes;
+        });
+        Assert.Equal(3, list.Users.Count);
     }
 
     [Fact]
@@ -55,5 +69,22 @@ public sealed class UserServiceTests : IDisposable
         Assert.Null(await Users.GetByAccessTokenAsync("b"));
         Assert.Null(await Users.GetByAccessTokenAsync("c"));
         Assert.Null(await Users.GetByAccessTokenAsync(""));
+    }
+
+    /// <summary>Answers list requests only when the test does, as a slow server does.</summary>
+    private sealed class HeldUserList : IUserService
+    {
+        public readonly List<TaskCompletionSource<IReadOnlyList<User>>> Requests = [];
+        public Task<IReadOnlyList<User>> GetAllAsync()
+        {
+            Requests.Add(new TaskCompletionSource<IReadOnlyList<User>>());
+            return Requests[^1].Task;
+        }
+        public Task<User?> GetByIdAsync(Guid id) => throw new NotSupportedException();
+        public Task<User?> GetByAccessTokenAsync(string accessToken) => throw new NotSupportedException();
+        public Task<User> UpsertAsync(User user) => throw new NotSupportedException();
+        public Task<bool> IsUserNameUniqueAsync(string userName, Guid? excludeUserId = null) => throw new NotSupportedException();
+        public Task<bool> IsSalesNumberUniqueAsync(string salesNumber, Guid? excludeUserId = null) => throw new NotSupportedException();
+        public Task<IReadOnlyList<KeyValuePair<string, string>>> GetUserSalesNumbersAsync() => throw new NotSupportedException();
     }
 }

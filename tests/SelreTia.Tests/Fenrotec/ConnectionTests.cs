@@ -37,6 +37,8 @@ public class ConnectionTests
         Assert.Contains("Status: 401", error.Message);
         var apiException = Assert.IsType<ApiException>(error.InnerException!.InnerException);
         Assert.Contains("Passwort ist falsch", apiException.Response);
+        // The user id is never made up when the login fails.
+        await Assert.ThrowsAnyAsync<Exception>(() => hub.Connect("falsch").GetCurrentUserId());
     }
 
     [Fact]

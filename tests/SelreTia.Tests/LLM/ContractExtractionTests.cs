@@ -64,5 +64,10 @@ public class ContractExtractionTests
         Assert.Equal("O2 Mobile S", (string?)json["Tarif"]);
         Assert.Equal("24", (string?)json["Vertragslaufzeit"]);
         Assert.Equal("1234567", (string?)json["DurchgefuehrtVon"]);
+
+        // A date written "6 / 5 / 18" is kept as 6 May 2018.
+        var spaced = JsonNode.Parse(ContractExtractionPostProcessor.Process(
+            """{"Vertragsverlaengerungsdatum": "6 / 5 / 18"}"""))!;
+        Assert.Equal("2018-05-06", (string?)spaced["Vertragsverlaengerungsdatum"]);
     }
 }

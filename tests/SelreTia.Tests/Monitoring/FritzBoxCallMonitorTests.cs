@@ -37,6 +37,23 @@ public class FritzBoxCallMonitorTests
         Assert.Equal(["RING 01701234567", "ERROR IOException"], events);
     }
 
+    [Fact]
+    public async Task BoxUnreachable_ReachesMonitorError_AndTheAttemptEndsWhileTheRestartWaits()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var monitor = new FritzBoxCallMonitor("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+        listener.Stop();
+        var errors = 0;
+        monitor.MonitorError += (_, _) => errors++;
+
+        // Each failed attempt only schedules the next one, so attempts do not nest without end.
+        var listening = monitor.StartListening();
+        Assert.Same(listening, await Task.WhenAny(listening, Task.Delay(TimeSpan.FromSeconds(10))));
+        Assert.Equal(1, errors);
+        monitor.StopListening();
+    }
+
     /// <summary>
     /// Connects a monitor to a listener on loopback, sends the lines as the box would and collects
     /// the first <paramref name="count"/> events; closes the connection after them when asked.

@@ -11,7 +11,7 @@ namespace SelreTia.Common.Fenrotec.API
     /// Holds one HttpClient shared with the ApiClient, so the bearer header set during login
     /// applies to every later API call on this instance.
     /// </summary>
-    public class Connection
+    public class Connection : IDisposable
     {
         private readonly HttpClient _httpClient;
         private readonly string _baseUrl;
@@ -72,15 +72,14 @@ namespace SelreTia.Common.Fenrotec.API
         {
             try
             {
-                // Any failure here, including a failed login, returns a new random Guid instead of
-                // throwing.
+                // Any failure here, including a failed login, reaches the caller.
                 await AuthenticateAsync();
                 var user = await _apiClient.GetMeEndpointAsync();
                 return user.Id;
             }
             catch (Exception)
             {
-                return Guid.NewGuid();
+                throw;
             }
         }
 

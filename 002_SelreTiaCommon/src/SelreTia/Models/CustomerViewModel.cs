@@ -350,14 +350,15 @@ public class CustomerViewModel : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// The local customer is changed before the service call and is not restored if the update
-    /// fails; only the refresh notification is skipped.
+    /// The local customer is changed before the service call; if the update fails, the unchanged
+    /// copy takes its place in the list again.
     /// </summary>
     public async void UpdateCustomer(int id, Customer updatedCustomer)
     {
         var existingCustomer = _customers.FirstOrDefault(c => c.Id == id);
         if (existingCustomer != null)
         {
+            var previousCustomer = existingCustomer.Clone();
             existingCustomer.Title = updatedCustomer.Title ??"";
             existingCustomer.FirstName = updatedCustomer.FirstName;
             existingCustomer.LastName = updatedCustomer.LastName;
@@ -378,7 +379,10 @@ public class CustomerViewModel : INotifyPropertyChanged
             
             var result = await _customerService.UpdateCustomerAsync(existingCustomer);
             if (!result)
+            {
+                _customers[_customers.IndexOf(existingCustomer)] = previousCustomer;
                 return;
+            }
             OnPropertyChanged(nameof(FilteredCustomers));
         }
     }

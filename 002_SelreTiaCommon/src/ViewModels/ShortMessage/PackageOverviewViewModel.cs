@@ -287,13 +287,12 @@ namespace SelreTia.Common.ViewModels.ShortMessage
         {
             try
             {
-                Connection connection = new Connection(null,null,null,null);
+                using Connection connection = new Connection(null,null,null,null);
                 System.Guid userId = await connection.GetCurrentUserId();
                 // ConfigureAwait(false) lets the rest run off the UI thread, so PropertyChanged
                 // can be raised on a worker thread.
                 PackageOverviewDto getPackageOverview = await connection.GetPackageOverview(userId.ToString()).ConfigureAwait(false);
                 UpdatePackageOverview(getPackageOverview);
-                connection.Dispose();
             }
             catch (System.Exception ex)
             {

@@ -96,7 +96,7 @@ namespace SelreTia.Common.ViewModels.ShortMessage
 
             try
             {
-                var result = await _connection.OrderManualPackage(SelectedPackage.PackageSize);
+                var result = await _connection.OrderManualPackage(package.PackageSize);
            
                 // Waits a fixed 1.5 s after every response, errors included, before returning.
                 await Task.Delay(1500);
@@ -106,16 +106,17 @@ namespace SelreTia.Common.ViewModels.ShortMessage
                     return new Fenrotec.API.OrderResult() { Success = false, Message = result.Error, Title = "Fehler" };
                 }
 
-                // Raised only for successful orders, before the result is returned.
-                PackageOrdered?.Invoke(SelectedPackage);
+                // Raised only for successful orders, before the result is returned. The ordered
+                // package is reported even if the selection changed meanwhile.
+                PackageOrdered?.Invoke(package);
 
                 return new Fenrotec.API.OrderResult()
                 {
                     Id = result.Id,
                     Success = true,
-                    Message = $"Paket mit {this.SelectedPackage.PackageSize} SMS für {this.SelectedPackage.TotalPrice:F2} € erfolgreich bestellt!",
+                    Message = $"Paket mit {package.PackageSize} SMS für {package.TotalPrice:F2} € erfolgreich bestellt!",
                     Title = "Bestellung erfolgreich",
-                    OrderedPackage = SelectedPackage
+                    OrderedPackage = package
                 };
             }
             catch (ApiException ex)
@@ -150,12 +151,20 @@ namespace SelreTia.Common.ViewModels.ShortMessage
         #region Private Methods
 
         /// <summary>
-        /// Started from the constructor as async void, so the list fills in later and exceptions go
-        /// unobserved.
+        /// Started from the constructor as async void, so the list fills in later; a failed
+        /// request leaves it empty instead of escaping onto the UI thread.
         /// </summary>
         private async void LoadPackages()
         {
-            global::Fenrotec.Hub.Blazor.Infrastructure.Api.PackageOptionDtoPagedList packages = await _connection.GetPackageOptionOverview();
+            global::Fenrotec.Hub.Blazor.Infrastructure.Api.PackageOptionDtoPagedList packages;
+            try
+            {
+                packages = await _connection.GetPackageOptionOverview();
+            }
+            catch (Exception)
+            {
+                return;
+            }
             if (packages.Items == null)
                 return;
 

@@ -318,7 +318,7 @@ public class SendShortMessageViewModel : INotifyPropertyChanged
         // Wenn ein Kunde ausgewählt ist und der Text genau dem angezeigten Text entspricht,
         // zeige nur diesPerson an
         if (_selectedContractRecipient != null && SearchText == _selectedContractRecipient.DisplayText)
-            return true;
+            return ReferenceEquals(c, _selectedContractRecipient);
 
         // Sonst normale Suche durchführen
         var firstName = c.FirstName ?? string.Empty;
@@ -484,10 +484,14 @@ public class SendShortMessageViewModel : INotifyPropertyChanged
             StatusColor = color;
         });
 
-        // 5 Sekunden anzeigen
+        // 5 Sekunden anzeigen; eine inzwischen neuere Meldung bleibt stehen
         Task.Delay(5000).ContinueWith(_ =>
         {
-            System.Windows.Application.Current.Dispatcher.Invoke(() => ClearStatus());
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            {
+                if (StatusMessage == message)
+                    ClearStatus();
+            });
         });
     }
 
