@@ -19,7 +19,7 @@ namespace SelreTia.Dialogs;
 public partial class RenamingPdfDialog : Window
 {
     /// <summary>
-    /// Set only by the single-file constructor; RenamePdf dereferences it.
+    /// Set only by the single-file constructor; without it RenamePdf has nothing to rename.
     /// </summary>
     private readonly PdfImport? _pdfImport;
     /// <summary>
@@ -133,10 +133,11 @@ public partial class RenamingPdfDialog : Window
         if (timeNode != null || dateNode != null) return;
         
         var timePattern = @"\b(\d{2}:\d{2}|\d{4})\b";
-        var datePattern = @"\b(\d{2}\.\d{2}(?:\.\d{2})?)\b";
+        var datePattern = @"\b(\d{2}\.\d{2}(?:\.\d{2}(?:\d{2})?)?)\b";
 
-        // The first match in the markup wins, so an earlier number such as 1234 is read as 12:34.
-        var timeMatch = Regex.Match(html, timePattern);
+        // The first match in the page text wins, so an earlier number such as 1234 is read as
+        // 12:34; numbers in the markup's attributes are not searched.
+        var timeMatch = Regex.Match(rawText, timePattern);
         if (timeMatch.Success)
         {
             if (TimeOnly.TryParseExact(timeMatch.Value, timeFormats, null, DateTimeStyles.None,
@@ -146,12 +147,12 @@ public partial class RenamingPdfDialog : Window
             }
         }
 
-        var dateMatch = Regex.Match(html, datePattern);
+        var dateMatch = Regex.Match(rawText, datePattern);
         if (!dateMatch.Success) return;
         
         var dayMonth = dateMatch.Value;
-        // "05.03" gets the current two-digit year, e.g. "05.03.25" in 2025; "05.03.2024" matches
-        // only "05.03" and also gets the current year.
+        // "05.03" gets the current two-digit year, e.g. "05.03.25" in 2025; "05.03.2024" keeps its
+        // year.
         var fullDate  = dayMonth.Length switch
         {
             5 => dayMonth + DateTime.Now.ToString(".yy", CultureInfo.InvariantCulture),
@@ -159,7 +160,7 @@ public partial class RenamingPdfDialog : Window
             _ => dayMonth
         };
 
-        if (DateOnly.TryParseExact(fullDate, "dd.MM.yy", null, DateTimeStyles.None, out DateOnly parsedDate2))
+        if (DateOnly.TryParseExact(fullDate, ["dd.MM.yy", "dd.MM.yyyy"], null, DateTimeStyles.None, out DateOnly parsedDate2))
         {
             SelectedDate = parsedDate2;
         }
@@ -200,6 +201,8 @@ public partial class RenamingPdfDialog : Window
     /// </summary>
     private void RenamePdf()
     {
+        if (_pdfImport == null)
+            return;
         var importPath = KeyValueHelper.Instance.ImportPath;
         
         // Taken verbatim from the box, so manual edits win over the generated name.

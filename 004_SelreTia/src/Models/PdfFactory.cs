@@ -30,6 +30,7 @@ namespace SelreTia.Models
                 Document = document
             };
 
+            var tempFiles = new List<string>();
             // Add one section/page for each image
             foreach (var image in images)
             {
@@ -50,8 +51,9 @@ namespace SelreTia.Models
 
                 // Add the image to the paragraph
                 string temp = SaveTempImage(image);
+                tempFiles.Add(temp);
                 // MigraDoc adds images by file path, hence the bitmap is first written to a temp
-                // PNG; these files stay in the temp folder afterwards.
+                // PNG; these files are deleted once the document is rendered.
                 MigraDoc.DocumentObjectModel.Shapes.Image pImage = paragraph.AddImage(temp);
 
                 // Width and height are both forced to the page size, so images that are not
@@ -64,6 +66,7 @@ namespace SelreTia.Models
             // Rendering must happen before PdfDocument is read, otherwise there are no pages to
             // draw on.
             renderer.RenderDocument();
+            tempFiles.ForEach(File.Delete);
             // Den MigraDoc-generierten PDF-Dateibasiserten Document für die Bearbeitung an PDFSharp übergeben
             PdfDocument pdf = renderer.PdfDocument;
 
@@ -75,7 +78,7 @@ namespace SelreTia.Models
                 PdfPage page = pdf.Pages[0];
 
 
-                XGraphics gfx = XGraphics.FromPdfPage(page);
+                using XGraphics gfx = XGraphics.FromPdfPage(page);
                 // Alpha 128 makes the blue fill half transparent so the scan underneath stays
                 // visible.
                 XSolidBrush brush = new XSolidBrush(XColor.FromArgb(128, 0, 0, 255));

@@ -208,6 +208,7 @@ namespace SelreTia.Models
                         catch (Exception ex)
                         {
                             Console.WriteLine("Fehler beim Löschen der Datei: " + ex.Message);
+                            System.Windows.MessageBox.Show("Fehler beim Löschen der Datei: " + ex.Message);
                         }
                     }
                 }

@@ -415,7 +415,16 @@ public partial class Config : UserControl
         {
             var jsonData = File.ReadAllText(fileName);
 
-            var deserializedData = Newtonsoft.Json.JsonConvert.DeserializeObject<SelreTiaData>(jsonData);
+            SelreTiaData? deserializedData;
+            try
+            {
+                deserializedData = Newtonsoft.Json.JsonConvert.DeserializeObject<SelreTiaData>(jsonData);
+            }
+            catch (Newtonsoft.Json.JsonException ex)
+            {
+                MainSnackbar?.MessageQueue?.Enqueue($"Wiederherstellung abgebrochen: {ex.Message}", "OK", () => { });
+                return;
+            }
             if (deserializedData == null)
                 return;
 
@@ -632,7 +641,7 @@ public partial class Config : UserControl
         catch (Exception e2)
         {
             Console.WriteLine(e2);
-            throw;
+            MainSnackbar?.MessageQueue?.Enqueue($"Fehler: {e2.Message}", "OK", () => { });
         }
         finally
         {
@@ -690,14 +699,6 @@ public partial class Config : UserControl
             // %LocalAppData%\SelreTia does not exist yet on a fresh installation.
             Directory.CreateDirectory(Path.GetDirectoryName(localPath)!);
 
-            if (response.Headers.Contains("ETag"))
-            {
-                var etag = response.Headers.GetValues("ETag").First();
-                // The ETag is stored before the body is written, so a download that fails midway
-                // leaves an ETag for an incomplete file and the next check may skip the download.
-                File.WriteAllText(etagFilePath, etag);
-            }
-
             using (var contentStream = await response.Content.ReadAsStreamAsync())
             using (var fileStream = new FileStream(localPath, FileMode.Create, FileAccess.Write, FileShare.None, 8192, true))
             {
@@ -726,6 +727,14 @@ public partial class Config : UserControl
                     });
 
                 } while (isMoreToRead);
+            }
+
+            if (response.Headers.Contains("ETag"))
+            {
+                var etag = response.Headers.GetValues("ETag").First();
+                // The ETag is stored only after the whole body is written, so a download that fails
+                // midway is fetched again on the next check.
+                File.WriteAllText(etagFilePath, etag);
             }
         }
 
@@ -974,6 +983,7 @@ public partial class Config : UserControl
                 MainSnackbar?.MessageQueue?.Enqueue("Verbindung nicht möglich. Bitte überprüfen Sie die Einstellungen!", "OK", () => { });
                 // The full message chain comes as a second snackbar entry after the general hint.
                 MainSnackbar?.MessageQueue?.Enqueue(messeageExceptionConn ?? "", "OK", () => { });
+                conn.Dispose();
                 return;
             }
 

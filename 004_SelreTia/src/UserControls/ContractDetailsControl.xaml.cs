@@ -31,7 +31,7 @@ namespace SelreTia.UserControls
 
         public Common.Models.Contract? Contract
         {
-            get => (Common.Models.Contract)this.DataContext;
+            get => this.DataContext as Common.Models.Contract;
             set
             {
                 // The flag stays raised while DataContext is swapped, so SelectionChanged events
@@ -135,8 +135,9 @@ namespace SelreTia.UserControls
                     PerformedByArray.Add(new KeyValuePair<string, string>(kvp.Key, $"{kvp.Value} ({kvp.Key})"));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show($"Die Verkäufer konnten nicht geladen werden: {ex.Message}");
             }
         }
 
@@ -151,7 +152,7 @@ namespace SelreTia.UserControls
                 var index = _customerViewModel!.GetCustomerIndex(customer!);
                 if (index >= 0)
                 {
-                    this.CustomerListBox.ScrollIntoView(index);
+                    this.CustomerListBox.ScrollIntoView(this.CustomerListBox.Items[index]);
                     this.CustomerListBox.SelectedIndex = index;
                 }
             }, System.Windows.Threading.DispatcherPriority.Background);

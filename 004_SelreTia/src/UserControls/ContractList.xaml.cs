@@ -176,7 +176,7 @@ public partial class ContractList : UserControl
             // nothing to scroll to.
             if (index >= 0)
             {
-                ContractDataGrid.ScrollIntoView(index);
+                ContractDataGrid.ScrollIntoView(ContractDataGrid.Items[index]);
             }
         }, System.Windows.Threading.DispatcherPriority.Background);
     }

@@ -145,7 +145,7 @@ public partial class CustomerList : UserControl
             int index = _customerViewModel.GetCustomerIndex(customer);
             if (index >= 0)
             {
-                CustomerDataGrid.ScrollIntoView(index);
+                CustomerDataGrid.ScrollIntoView(CustomerDataGrid.Items[index]);
             }
         }, System.Windows.Threading.DispatcherPriority.Background);
     }

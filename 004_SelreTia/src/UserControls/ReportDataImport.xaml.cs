@@ -135,7 +135,16 @@ namespace SelreTia.UserControls
         {
             path = KeyValueHelper.Instance.ImportPath;
             var viewModel = new PdfFileInfoViewModel(path, "*.pdf");
-            await viewModel.LoadListAsync(path, "*.pdf");
+            // The constructor starts this without awaiting it, so a failure is shown here.
+            try
+            {
+                await viewModel.LoadListAsync(path, "*.pdf");
+            }
+            catch (Exception ex)
+            {
+                ReportSnackbar?.MessageQueue?.Enqueue($"PDF-Liste konnte nicht geladen werden: {ex.Message}", "OK", () => { });
+                return;
+            }
             var list = viewModel.FileInfos;
             PdfListDataGrid.DataContext = viewModel;
         }
@@ -159,10 +168,10 @@ namespace SelreTia.UserControls
                 await DownloadPdfs();
                 await LoadDirectory();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Errors from the download or the reload are dropped without a message; finally
-                // still restores the button.
+                // Errors from the download are shown; finally still restores the button.
+                ReportSnackbar?.MessageQueue?.Enqueue($"Fehler: {ex.Message}", "OK", () => { });
                 return;
             }
             finally

@@ -191,9 +191,9 @@ public partial class ChartingControlTargetsControl : UserControl
     private int GetSelectedMonth()
     {
         // Quarter index 0-3 maps to start months 1, 4, 7, 10; half-year index 0-1 maps to 1 and 7.
-        // An unselected list (index -1) would give month -2 or -5, which DateOnly rejects.
-        if (QuarterRadio.IsChecked == true) return QuarterListBox.SelectedIndex * 3 + 1;
-        if (HalfYearRadio.IsChecked == true) return HalfYearListBox.SelectedIndex * 6 + 1;
+        // An unselected list (index -1) counts as its first entry, like the January fallback below.
+        if (QuarterRadio.IsChecked == true) return Math.Max(0, QuarterListBox.SelectedIndex) * 3 + 1;
+        if (HalfYearRadio.IsChecked == true) return Math.Max(0, HalfYearListBox.SelectedIndex) * 6 + 1;
         if (YearRadio.IsChecked == true) return 1;
         // Falls back to January when no month is selected.
         return MonthComboBox.SelectedValue is int m ? m : 1;

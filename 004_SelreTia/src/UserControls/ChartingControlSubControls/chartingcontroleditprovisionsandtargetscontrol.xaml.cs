@@ -419,8 +419,15 @@ public partial class ChartingControlEditProvisionsAndTargetsControl : UserContro
             return;
         }
 
-        // Loads targets by the dialog's period, not the row's; if the user changed the period, the
-        // old period's entries are left as they are.
+        // A changed period moves the row: its old entries of the dialog's contract types are
+        // removed, and the loop below writes them under the dialog's period.
+        if (dialog.SelectedPeriodStart != row.PeriodStart || dialog.SelectedPeriodType != row.PeriodType)
+        {
+            var oldTargets = await _bonusTargetService.GetBonusTargetsByPeriodAsync(row.PeriodStart, row.PeriodType);
+            foreach (var old in oldTargets.Where(t => dialog.Entries.Any(entry => entry.ContractType == t.ContractType)))
+                await _bonusTargetService.DeleteBonusTargetAsync(old.UniqueIdentifier);
+        }
+
         var existingTargets = await _bonusTargetService.GetBonusTargetsByPeriodAsync(
             dialog.SelectedPeriodStart,
             dialog.SelectedPeriodType);
