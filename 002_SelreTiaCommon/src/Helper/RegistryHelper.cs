@@ -299,8 +299,9 @@ public sealed class RegistryHelper : RegistryHelperBase
         {
             var value = GetStringValue(RegistryHelperBase.Keys.VatRate);
             // Parsing and ToString use the current culture, so a value written under one decimal
-            // separator may fail to parse under another and be reset to 19.
-            if (string.IsNullOrEmpty(value) || !decimal.TryParse(value, out var vatRate))
+            // separator may fail to parse under another and be reset to 19; thousands separators are
+            // not accepted, so the other separator cannot pass as one.
+            if (string.IsNullOrEmpty(value) || !decimal.TryParse(value, System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out var vatRate))
             {
                 vatRate = 19.0m;
                 SetStringValue(RegistryHelperBase.Keys.VatRate, vatRate.ToString());

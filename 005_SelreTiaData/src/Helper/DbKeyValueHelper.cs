@@ -431,8 +431,9 @@ namespace SelreTia.Data.Helper
                 var value = GetStringValue(Keys.VatRate);
                 // decimal.TryParse uses the current culture and ToString writes in that same
                 // culture, so a value stored under one culture may not parse under another and is
-                // then reset to 19.
-                if (string.IsNullOrEmpty(value) || !decimal.TryParse(value, out var vatRate))
+                // then reset to 19. Thousands separators are not accepted, so the other culture's
+                // decimal separator cannot pass as one.
+                if (string.IsNullOrEmpty(value) || !decimal.TryParse(value, System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.CurrentCulture, out var vatRate))
                 {
                     // Default rate is 19, persisted when the value is missing or unparsable.
                     vatRate = 19.0M;

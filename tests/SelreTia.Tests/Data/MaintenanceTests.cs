@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.EntityFrameworkCore;
 using SelreTia.Common.Helper;
 using SelreTia.Common.Interfaces;
@@ -58,6 +59,14 @@ public sealed class MaintenanceTests : IDisposable
         Assert.Equal(("/daten/pdfs", "SelreTia"), rows["SelreTia.ImportPath"]);
         Assert.Equal(("IoT;;;Daten S", "SelreTia"), rows["SelreTia.NotCountableTarifs"]);
         Assert.Equal(("4", "SelreTia"), rows["SelreTia.ContractExtensionMonthTime"]);
+
+        // A rate written under a dot-decimal culture is reset when read under a comma-decimal one.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+        settings.VatRate = 7.5m;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        Assert.Equal(19m, settings.VatRate);
+        CultureInfo.CurrentCulture = culture;
     }
 
     [Fact]
