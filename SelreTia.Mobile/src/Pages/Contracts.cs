@@ -74,8 +74,8 @@ public class Contracts : ComponentBase
         {
 
             __builder.OpenComponent<MudProgressCircular>(1);
-            __builder.AddComponentParameter(2, "Indeterminate", (object)true);
-            __builder.AddComponentParameter(3, "Class", (object)"ma-4");
+            __builder.AddComponentParameter(2, "Indeterminate", true);
+            __builder.AddComponentParameter(3, "Class", "ma-4");
             __builder.CloseComponent();
 
             }
@@ -93,7 +93,7 @@ public class Contracts : ComponentBase
                     __Blazor.SelreTia.Mobile.Pages.Contracts.TypeInference.CreateMudTable_0(__builder, 5, 6, _rows, 7, true, 8, Breakpoint.None, 9, FilterFunc, 10, _selectedRow, 11, EventCallback.Factory.Create<ContractRow>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _selectedRow = __value, _selectedRow)), 12, (RenderFragment)((__builder2) => {
                         __builder2.OpenComponent<MudText>(13);
 
-                        __builder2.AddComponentParameter(14, "Typo", (object)Typo.h6);
+                        __builder2.AddComponentParameter(14, "Typo", Typo.h6);
 
                         __builder2.AddAttribute(15, "ChildContent", (RenderFragment)((__builder3) =>
                         {
@@ -146,7 +146,7 @@ public class Contracts : ComponentBase
                     ), 42, (RenderFragment<ContractRow>)((context) => (__builder2) => {
                         __builder2.OpenComponent<MudTd>(43);
 
-                        __builder2.AddComponentParameter(44, "DataLabel", (object)"P");
+                        __builder2.AddComponentParameter(44, "DataLabel", "P");
 
                         __builder2.AddAttribute(45, "ChildContent", (RenderFragment)((__builder3) =>
                         {
@@ -156,13 +156,13 @@ public class Contracts : ComponentBase
                             {
                                 __builder3.OpenComponent<MudIconButton>(46);
 
-                                __builder3.AddComponentParameter(47, "Icon", (object)"<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M7.41 8.59 12 13.17l4.59-4.58L18 10l-6 6-6-6 1.41-1.41z\"/>");
+                                __builder3.AddComponentParameter(47, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M7.41 8.59 12 13.17l4.59-4.58L18 10l-6 6-6-6 1.41-1.41z\"/>");
 
-                                __builder3.AddComponentParameter(48, "Title", (object)"Aufklappen");
+                                __builder3.AddComponentParameter(48, "Title", "Aufklappen");
 
-                                __builder3.AddComponentParameter(49, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, (Action)(() => ToggleDetails(context))));
+                                __builder3.AddComponentParameter(49, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleDetails(context)));
 
-                                __builder3.AddComponentParameter(50, "Class", (object)"pr0");
+                                __builder3.AddComponentParameter(50, "Class", "pr0");
 
                                 __builder3.CloseComponent();
                             }
@@ -170,32 +170,32 @@ public class Contracts : ComponentBase
                             {
                                 __builder3.OpenComponent<MudIconButton>(51);
 
-                                __builder3.AddComponentParameter(52, "Icon", (object)"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M7.41 15.41 12 10.83l4.59 4.58L18 14l-6-6-6 6z\"/>");
+                                __builder3.AddComponentParameter(52, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M7.41 15.41 12 10.83l4.59 4.58L18 14l-6-6-6 6z\"/>");
 
-                                __builder3.AddComponentParameter(53, "Title", (object)"Zuklappen");
+                                __builder3.AddComponentParameter(53, "Title", "Zuklappen");
 
-                                __builder3.AddComponentParameter(54, "Color", (object)Color.Success);
+                                __builder3.AddComponentParameter(54, "Color", Color.Success);
 
-                                __builder3.AddComponentParameter(55, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, (Action)(() => ToggleDetails(context))));
+                                __builder3.AddComponentParameter(55, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ToggleDetails(context)));
 
-                                __builder3.AddComponentParameter(56, "Class", (object)"pr0");
+                                __builder3.AddComponentParameter(56, "Class", "pr0");
 
                                 __builder3.CloseComponent();
                             }
 
                             __builder3.OpenComponent<MudIconButton>(57);
 
-                            __builder3.AddComponentParameter(58, "Icon", (object)"<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M18 11l5-5-5-5v3h-4v4h4v3zm2 4.5c-1.25 0-2.45-.2-3.57-.57-.35-.11-.74-.03-1.02.24l-2.2 2.2c-2.83-1.44-5.15-3.75-6.59-6.59l2.2-2.21c.28-.26.36-.65.25-1C8.7 6.45 8.5 5.25 8.5 4c0-.55-.45-1-1-1H4c-.55 0-1 .45-1 1 0 9.39 7.61 17 17 17 .55 0 1-.45 1-1v-3.5c0-.55-.45-1-1-1z\"/>");
+                            __builder3.AddComponentParameter(58, "Icon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M18 11l5-5-5-5v3h-4v4h4v3zm2 4.5c-1.25 0-2.45-.2-3.57-.57-.35-.11-.74-.03-1.02.24l-2.2 2.2c-2.83-1.44-5.15-3.75-6.59-6.59l2.2-2.21c.28-.26.36-.65.25-1C8.7 6.45 8.5 5.25 8.5 4c0-.55-.45-1-1-1H4c-.55 0-1 .45-1 1 0 9.39 7.61 17 17 17 .55 0 1-.45 1-1v-3.5c0-.55-.45-1-1-1z\"/>");
 
                             // The call button is coloured by contact status, so a row shows its
                             // status without the details being open.
-                            __builder3.AddComponentParameter(59, "Color", (object)GetStatusColor(context.ContactStatus));
+                            __builder3.AddComponentParameter(59, "Color", GetStatusColor(context.ContactStatus));
 
-                            __builder3.AddComponentParameter(60, "aria-label", (object)"Anrufen");
+                            __builder3.AddComponentParameter(60, "aria-label", "Anrufen");
 
-                            __builder3.AddComponentParameter(61, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, (Action)(() => Call(context))));
+                            __builder3.AddComponentParameter(61, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Call(context)));
 
-                            __builder3.AddComponentParameter(62, "Class", (object)"pl0");
+                            __builder3.AddComponentParameter(62, "Class", "pl0");
 
                             __builder3.CloseComponent();
                         }
@@ -205,7 +205,7 @@ public class Contracts : ComponentBase
                         __builder2.AddMarkupContent(63, "\r\n            ");
                         __builder2.OpenComponent<MudTd>(64);
 
-                        __builder2.AddComponentParameter(65, "DataLabel", (object)"Vorname");
+                        __builder2.AddComponentParameter(65, "DataLabel", "Vorname");
 
                         __builder2.AddAttribute(66, "ChildContent", (RenderFragment)((__builder3) =>
                         {
@@ -217,7 +217,7 @@ public class Contracts : ComponentBase
                         __builder2.AddMarkupContent(68, "\r\n            ");
                         __builder2.OpenComponent<MudTd>(69);
 
-                        __builder2.AddComponentParameter(70, "DataLabel", (object)"Nachname");
+                        __builder2.AddComponentParameter(70, "DataLabel", "Nachname");
 
                         __builder2.AddAttribute(71, "ChildContent", (RenderFragment)((__builder3) =>
                         {
@@ -229,7 +229,7 @@ public class Contracts : ComponentBase
                         __builder2.AddMarkupContent(73, "\r\n            ");
                         __builder2.OpenComponent<MudTd>(74);
 
-                        __builder2.AddComponentParameter(75, "DataLabel", (object)"VVL");
+                        __builder2.AddComponentParameter(75, "DataLabel", "VVL");
 
                         __builder2.AddAttribute(76, "ChildContent", (RenderFragment)((__builder3) =>
                         {
@@ -257,7 +257,7 @@ public class Contracts : ComponentBase
 
                                 __builder3.OpenComponent<MudCard>(83);
 
-                                __builder3.AddComponentParameter(84, "Elevation", (object)0);
+                                __builder3.AddComponentParameter(84, "Elevation", 0);
 
                                 __builder3.AddAttribute(85, "ChildContent", (RenderFragment)((__builder4) =>
                                 {
@@ -267,22 +267,22 @@ public class Contracts : ComponentBase
                                     {
                                         __builder5.OpenComponent<MudToggleGroup<int>>(88);
 
-                                        __builder5.AddComponentParameter(89, "SelectionMode", (object)SelectionMode.SingleSelection);
+                                        __builder5.AddComponentParameter(89, "SelectionMode", SelectionMode.SingleSelection);
 
-                                        __builder5.AddComponentParameter(90, "Color", (object)Color.Primary);
+                                        __builder5.AddComponentParameter(90, "Color", Color.Primary);
 
-                                        __builder5.AddComponentParameter(91, "CheckMark", (object)true);
+                                        __builder5.AddComponentParameter(91, "CheckMark", true);
 
-                                        __builder5.AddComponentParameter(92, "FixedContent", (object)true);
+                                        __builder5.AddComponentParameter(92, "FixedContent", true);
 
-                                        __builder5.AddComponentParameter(93, "Class", (object)"ContractContactGroup");
+                                        __builder5.AddComponentParameter(93, "Class", "ContractContactGroup");
 
                                         // The toggle group edits ContactStatus on the row object
                                         // itself, which also drives the call button colour in the
                                         // same row.
-                                        __builder5.AddComponentParameter(94, "Value", (object)context.ContactStatus);
+                                        __builder5.AddComponentParameter(94, "Value", context.ContactStatus);
 
-                                        __builder5.AddComponentParameter(95, "ValueChanged", (object)EventCallback.Factory.Create<int>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => context.ContactStatus = __value, context.ContactStatus)));
+                                        __builder5.AddComponentParameter(95, "ValueChanged", EventCallback.Factory.Create<int>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => context.ContactStatus = __value, context.ContactStatus)));
 
                                         __builder5.AddAttribute(96, "ChildContent", (RenderFragment)((__builder6) =>
                                         {
@@ -308,7 +308,7 @@ public class Contracts : ComponentBase
                                     __builder4.AddMarkupContent(111, "\r\n                            ");
                                     __builder4.OpenComponent<MudCardContent>(112);
 
-                                    __builder4.AddComponentParameter(113, "Class", (object)"pa-0");
+                                    __builder4.AddComponentParameter(113, "Class", "pa-0");
 
                                     __builder4.AddAttribute(114, "ChildContent", (RenderFragment)((__builder5) =>
                                     {
