@@ -388,8 +388,7 @@ public class Contracts : ComponentBase
 
             // The look-ahead window in months comes from the shared KeyValueHelper setting and is
             // passed to the service unchanged.
-            int month = KeyValueHelper.Instance.ContractExtensionMonthTime;
-            var contracts = await ContractService.GetAllContractsAsync(month);
+            var contracts = await ContractService.GetAllContractsAsync(KeyValueHelper.Instance.ContractExtensionMonthTime);
 
             // Contracts without an extension date are dropped, so every row has a date to sort on.
             // Rows are ordered with the earliest renewal first, and each row starts collapsed with
@@ -436,12 +435,12 @@ public class Contracts : ComponentBase
         private void Call(ContractRow row)
         {
             row.ShowDetails = true;
-            var normalizedPhone = row.Contract.MobilNumberOrImei;
-            if (!string.IsNullOrWhiteSpace(normalizedPhone))
+            var phoneNumber = row.Contract.MobilNumberOrImei;
+            if (!string.IsNullOrWhiteSpace(phoneNumber))
             {
                 // forceLoad makes the browser navigate to the tel: URI directly rather than
                 // through the router, which hands the number to the device's dialler.
-                NavManager.NavigateTo($"tel:{NormalizePhoneNumberForTelUri(normalizedPhone)}", forceLoad: true);
+                NavManager.NavigateTo($"tel:{NormalizePhoneNumberForTelUri(phoneNumber)}", forceLoad: true);
             }
         }
 
