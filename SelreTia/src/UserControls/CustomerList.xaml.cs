@@ -78,7 +78,7 @@ public partial class CustomerList : UserControl
     /// </summary>
     public async void OpenCustomer(string phoneNumber)
     {
-        Customer customer = await _customerViewModel.GetCustomerByPhoneNUmber(phoneNumber);
+        Customer customer = await _customerViewModel.GetCustomerByPhoneNumber(phoneNumber);
         if (customer is not null)
         {
             CustomerDetailsControl customerDetailsControl = new()

@@ -300,14 +300,12 @@ public class CustomerViewModel : INotifyPropertyChanged
 
     public Customer GetCustomerById(int id)
     {
-        var customer = _customers.FirstOrDefault(c => c.Id == id);
-        return customer;
+        return _customers.FirstOrDefault(c => c.Id == id);
     }
     
-    public async Task<Customer> GetCustomerByPhoneNUmber(string phoneNumber)
+    public async Task<Customer> GetCustomerByPhoneNumber(string phoneNumber)
     {
-        var customer = await _customerService.GetCustomerByPhoneNumberAsync(phoneNumber);
-        return customer;
+        return await _customerService.GetCustomerByPhoneNumberAsync(phoneNumber);
     }
 
     /// <summary>
