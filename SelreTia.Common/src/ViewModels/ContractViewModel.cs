@@ -276,11 +276,11 @@ public class ContractViewModel : INotifyPropertyChanged
         {
             // Returns null when items disagree, true or false when all share one value; an empty
             // list also yields null. Throws if no data has been loaded yet.
-            var tester = _contracts.Select(item => item.IsSelected).Distinct().ToList();
-            if (tester.Count != 1)
+            var selectionStates = _contracts.Select(item => item.IsSelected).Distinct().ToList();
+            if (selectionStates.Count != 1)
                 return null;
 
-            return tester.Single();
+            return selectionStates.Single();
         }
 
         set
@@ -517,15 +517,15 @@ public class ContractViewModel : INotifyPropertyChanged
         // Counts mobile contracts whose tariff contains any not-countable tariff text. Throws if
         // NotCountableTarifs is still null when a Mobilfunk contract with a tariff is shown, so it
         // must be set before data is loaded.
-        var allDisplayedCount = contracts.Count(c => c.ContractType == ContractType.Mobilfunk && !string.IsNullOrEmpty(c.Tariff) && _notCountableTarifs.Any(notCountableTarif => c.Tariff.Contains(notCountableTarif, StringComparison.CurrentCulture)));
+        var notCountableCount = contracts.Count(c => c.ContractType == ContractType.Mobilfunk && !string.IsNullOrEmpty(c.Tariff) && _notCountableTarifs.Any(notCountableTarif => c.Tariff.Contains(notCountableTarif, StringComparison.CurrentCulture)));
         // Mobile count excludes the not-countable ones, e.g. 10 Mobilfunk with 3 matching gives
         // "Mobilfunk: 7 (3 nicht zählbare)".
-        var mobilCount = contracts.Count(c => c.ContractType == ContractType.Mobilfunk) - allDisplayedCount;
+        var mobilCount = contracts.Count(c => c.ContractType == ContractType.Mobilfunk) - notCountableCount;
 
         var vvlCount = contracts.Count(c => c.ContractType == ContractType.VVL);
         var dslCount = contracts.Count(c => c.ContractType == ContractType.DSL);
         var myhandyCount = contracts.Count(c => c.ContractType == ContractType.MyHandy);
-        StatusText = $"Mobilfunk: {mobilCount} ({allDisplayedCount} nicht zählbare)\t\tVVL: {vvlCount}\t\t DSL: {dslCount}\t\tMyHandy: {myhandyCount}";
+        StatusText = $"Mobilfunk: {mobilCount} ({notCountableCount} nicht zählbare)\t\tVVL: {vvlCount}\t\t DSL: {dslCount}\t\tMyHandy: {myhandyCount}";
     }
 
     /// <summary>
@@ -540,22 +540,20 @@ public class ContractViewModel : INotifyPropertyChanged
             // Check if the string is not empty or null
             if (!string.IsNullOrEmpty(FilterText))
             {
-                var ct = contractDetails.ContractType?.ToString();
+                var contractTypeText = contractDetails.ContractType?.ToString();
                 // Splitting on single spaces gives empty parts for double or trailing spaces; an
                 // empty part matches any non-empty field, so it does not narrow the result. Every
                 // part must match at least one field.
                 var filterTexts = FilterText.Split(' ');
                 if (!filterTexts.All(filter =>
                 {
-                    var res = contractDetails.Note != null && contractDetails.Note.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              contractDetails.DeviceDescription != null && contractDetails.DeviceDescription.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              !string.IsNullOrEmpty(contractDetails.Tariff) && contractDetails.Tariff.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              contractDetails.ContractType != null && ct != null && ct.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              !string.IsNullOrEmpty(contractDetails.FirstName) && contractDetails.FirstName.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              !string.IsNullOrEmpty(contractDetails.LastName) && contractDetails.LastName.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
-                              !string.IsNullOrEmpty(contractDetails.MobilNumberOrImei) && contractDetails.MobilNumberOrImei.Contains(filter, StringComparison.OrdinalIgnoreCase);
-
-                    return res;
+                    return contractDetails.Note != null && contractDetails.Note.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           contractDetails.DeviceDescription != null && contractDetails.DeviceDescription.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           !string.IsNullOrEmpty(contractDetails.Tariff) && contractDetails.Tariff.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           contractDetails.ContractType != null && contractTypeText != null && contractTypeText.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           !string.IsNullOrEmpty(contractDetails.FirstName) && contractDetails.FirstName.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           !string.IsNullOrEmpty(contractDetails.LastName) && contractDetails.LastName.Contains(filter, StringComparison.OrdinalIgnoreCase) ||
+                           !string.IsNullOrEmpty(contractDetails.MobilNumberOrImei) && contractDetails.MobilNumberOrImei.Contains(filter, StringComparison.OrdinalIgnoreCase);
                 }))
                 {
                     return false;
@@ -564,7 +562,7 @@ public class ContractViewModel : INotifyPropertyChanged
 
             // DateRowIndex picks the date the range applies to: 0 StartDate, 1 EndDate, any other
             // value ExtensionDate (the default field value 2 lands here).
-            var performedEndDate = DateRowIndex switch
+            var chosenDate = DateRowIndex switch
             {
                 0 => contractDetails.StartDate,
                 1 => contractDetails.EndDate,
@@ -579,12 +577,12 @@ public class ContractViewModel : INotifyPropertyChanged
             // A contract without the chosen date is hidden as soon as either bound is set. Both
             // bounds are inclusive: with FromDate 1 March and ToDate 31 March, dates on 1 and 31
             // March pass.
-            if (from != null && performedEndDate is not null && performedEndDate < from ||
-                from != null && performedEndDate == null)
+            if (from != null && chosenDate is not null && chosenDate < from ||
+                from != null && chosenDate == null)
                 return false;
 
-            if (to != null && performedEndDate is not null && performedEndDate > to ||
-                to != null && performedEndDate == null)
+            if (to != null && chosenDate is not null && chosenDate > to ||
+                to != null && chosenDate == null)
                 return false;
 
             // Only show contracts that the client currently has
@@ -670,8 +668,7 @@ public class ContractViewModel : INotifyPropertyChanged
 
     public List<Contract> GetContracts()
     {
-        var contracts = _filteredContracts.Cast<Contract>().ToList(); ;
-        return contracts;
+        return _filteredContracts.Cast<Contract>().ToList();
     }
 
     public string GetEndDateMonthDescription()
@@ -724,10 +721,10 @@ public class ContractViewModel : INotifyPropertyChanged
             newContract.UpdateDate = newContract.CreateDate;
         }
 
-        var success = await _contractService.AddContractAsync(newContract);
+        var result = await _contractService.AddContractAsync(newContract);
         // On a failed save the contract is not added to the local list, so the view stays in step
         // with the service.
-        if (!success.Success)
+        if (!result.Success)
         {
             return;
         }
@@ -737,8 +734,7 @@ public class ContractViewModel : INotifyPropertyChanged
 
     public List<Contract> GetContractByCustomerId(int customerId)
     {
-        var contracts = _contracts.Where(c => c.CustomerId == customerId).OrderByDescending(x => x.StartDate).ToList();
-        return contracts;
+        return _contracts.Where(c => c.CustomerId == customerId).OrderByDescending(x => x.StartDate).ToList();
     }
 
     public Contract GetContractByImportPdfFileName(string fileName)
@@ -787,13 +783,13 @@ public class ContractViewModel : INotifyPropertyChanged
         return savedContract;
     }
 
-    public async void UpdateContract(int id, Contract updatedCustomer)
+    public async void UpdateContract(int id, Contract updatedContract)
     {
         var existingContract = _contracts.FirstOrDefault(c => c.Id == id);
         if (existingContract != null)
         {
-            updatedCustomer.UpdateDate = DateTime.Now;
-            var savedContract = await _contractService.UpdateContractAsync(updatedCustomer);
+            updatedContract.UpdateDate = DateTime.Now;
+            var savedContract = await _contractService.UpdateContractAsync(updatedContract);
             if (savedContract is null)
                 return;
 
