@@ -259,10 +259,10 @@ namespace SelreTia.Common.ViewModels
             CustomerStreetString = customer.Street;
             CustomerStreetNoString = customer.StreetNo;
 
-            var date = KeyValueHelper.Instance.ContractExtensionMonthTime;
-            // ContractExtensionMonthTime is passed to the contract service as the date argument.
+            var contractExtensionMonthTime = KeyValueHelper.Instance.ContractExtensionMonthTime;
+            // ContractExtensionMonthTime is passed to the contract service as the extension window in months.
             // MyHandy contracts never appear in the list.
-            var customerContracts = (await _contractService.GetAllContractsAsync(date)).Where(c => c.CustomerId == customer.Id && c.ContractType != ContractType.MyHandy).ToList();
+            var customerContracts = (await _contractService.GetAllContractsAsync(contractExtensionMonthTime)).Where(c => c.CustomerId == customer.Id && c.ContractType != ContractType.MyHandy).ToList();
 
             var contractsViewModel = new List<ContractSelectionViewModel>();
             foreach (var con in customerContracts)
