@@ -291,8 +291,8 @@ namespace SelreTia.Common.ViewModels.ShortMessage
                 System.Guid userId = await connection.GetCurrentUserId();
                 // ConfigureAwait(false) lets the rest run off the UI thread, so PropertyChanged
                 // can be raised on a worker thread.
-                PackageOverviewDto getPackageOverview = await connection.GetPackageOverview(userId.ToString()).ConfigureAwait(false);
-                UpdatePackageOverview(getPackageOverview);
+                PackageOverviewDto packageOverview = await connection.GetPackageOverview(userId.ToString()).ConfigureAwait(false);
+                UpdatePackageOverview(packageOverview);
             }
             catch (System.Exception ex)
             {
