@@ -176,14 +176,12 @@ namespace SelreTia.Common.Fenrotec.API
             {
                 // Failures are returned, not thrown: callers must check IsError, and Id is
                 // Guid.Empty in that case.
-                ActivatePackageResponse response = new ActivatePackageResponse
+                return new ActivatePackageResponse
                 {
                     Id = Guid.Empty,
                     IsError = true,
                     Error = ex.ToString(),
                 };
-
-                return response;
             }
         }
 
