@@ -476,13 +476,13 @@ public static class ContractExtractionPostProcessor
                 Match place = ZipWithCity.Match(values[zipIndex]);
 
                 // "Herrn" and any other form count as "Herr"
-                string salutation1 = salutation.Groups["salutation"].Value.ToLowerInvariant() switch
+                string normalizedSalutation = salutation.Groups["salutation"].Value.ToLowerInvariant() switch
                 {
                     "frau" => "Frau",
                     "firma" => "Firma",
                     _ => "Herr"
                 };
-                yield return new AddressBlock(salutation1,
+                yield return new AddressBlock(normalizedSalutation,
                     Regex.Replace(string.Join(" ", values.Take(zipIndex - 1)), @"\s+", " ").Trim(),
                     street.Groups["street"].Value.Trim(), street.Groups["number"].Value.Trim(),
                     place.Groups["zip"].Value, place.Groups["city"].Value.Trim());
@@ -509,8 +509,8 @@ public static class ContractExtractionPostProcessor
             foreach (Match segment in LineSegment.Matches(lines[i]))
             {
                 Match place = ZipWithCity.Match(segment.Value);
-                Match street = At(i - 1, segment.Index) is { } l1
-                    ? StreetWithNumber.Match(l1.Value) : Match.Empty;
+                Match street = At(i - 1, segment.Index) is { } streetSegment
+                    ? StreetWithNumber.Match(streetSegment.Value) : Match.Empty;
                 Match? name = At(i - 2, segment.Index);
                 if (!place.Success || !street.Success || name is null ||
                     !Regex.IsMatch(name.Value, @"^\p{L}[\p{L}.'\- ]*$") ||
