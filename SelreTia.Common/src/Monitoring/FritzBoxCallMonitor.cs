@@ -81,7 +81,7 @@ public class FritzBoxCallMonitor
                     var readTask = reader.ReadLineAsync();
                     // A Delay that never ends on its own, so the wait can only be ended by
                     // cancellation. This lets the token interrupt a pending read.
-                    var finished = await Task.WhenAny(readTask, Task.Delay(-1, token));
+                    var finished = await Task.WhenAny(readTask, Task.Delay(Timeout.Infinite, token));
                     if (finished != readTask)
                         break;
 
@@ -106,7 +106,7 @@ public class FritzBoxCallMonitor
         catch (SocketException ex)
         {
             // Verbindung fehlgeschlagen, nicht erreichbar, WLAN weg etc.
-            if (ex.ErrorCode == 10061)
+            if (ex.ErrorCode == (int)SocketError.ConnectionRefused)
             {
                 OnMonitorError(new Exception($"Verbindung zur FRITZ!Box konnte nicht hergestellt werden! " +
                                              $"AutoRestart in {_autoRestartInSeconds} Sekunden."));
