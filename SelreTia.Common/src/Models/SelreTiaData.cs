@@ -26,10 +26,10 @@ public class SelreTiaData
     /// Takes over the given list instances without copying them, so later changes to those lists
     /// are seen here too.
     /// </summary>
-    public SelreTiaData(List<Customer> _customers, List<Contract> _contracts, List<PdfImport> pdfImports, List<ConversationHistory> conversationHistories, List<BonusTarget> bonusTargets, List<Provision> provisions, List<User> users)
+    public SelreTiaData(List<Customer> customers, List<Contract> contracts, List<PdfImport> pdfImports, List<ConversationHistory> conversationHistories, List<BonusTarget> bonusTargets, List<Provision> provisions, List<User> users)
     {
-        Customers = _customers;
-        Contracts = _contracts;
+        Customers = customers;
+        Contracts = contracts;
         PdfImports = pdfImports;
         ConversationHistories = conversationHistories;
         BonusTargets = bonusTargets;
