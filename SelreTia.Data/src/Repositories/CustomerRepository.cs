@@ -26,10 +26,10 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
     public async Task<Customer> AddAsync(Customer customer, CancellationToken ct = default)
     {
         await using var context = await _factory.CreateDbContextAsync(ct);
-        var res = await context.Customer.AddAsync(customer, ct);
+        var entry = await context.Customer.AddAsync(customer, ct);
         _ = await context.SaveChangesAsync(ct);
         // The returned entity carries the database-generated key after SaveChanges.
-        return res.Entity;
+        return entry.Entity;
     }
 
     public async Task<List<Customer>> GetAllAsync(CancellationToken ct = default)
@@ -57,13 +57,13 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
             // Reset on every customer so customers without Mobile or Insurance contracts get an
             // empty list, not null.
             entity.ContractNumbers = [];
-            if (byCustomerId.TryGetValue(entity.Id, out var contractNrs))
+            if (byCustomerId.TryGetValue(entity.Id, out var customerContracts))
             {
-                foreach (var contractNr in contractNrs)
+                foreach (var contract in customerContracts)
                 {
-                    if (!entity.ContractNumbers.Contains(contractNr.MobilNumberOrImei))
+                    if (!entity.ContractNumbers.Contains(contract.MobilNumberOrImei))
                     {
-                        entity.ContractNumbers.Add(contractNr.MobilNumberOrImei);
+                        entity.ContractNumbers.Add(contract.MobilNumberOrImei);
                     }
                 }
             }
@@ -77,8 +77,8 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
         // Update marks every property as modified, so the whole record is written, not just
         // changed fields.
         context.Customer.Update(customer);
-        var record = await context.SaveChangesAsync(ct);
-        return record > 0;
+        var changedRows = await context.SaveChangesAsync(ct);
+        return changedRows > 0;
     }
 
     public async Task<bool> DeleteAsync(Guid id, CancellationToken ct = default)
@@ -86,12 +86,12 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
         await using var context = await _factory.CreateDbContextAsync(ct);
         // FindAsync looks up by primary key; this method takes a Guid while the lookups above use
         // an int Id.
-        var temp = await context.Customer.FindAsync([id], ct);
-        if (temp != null)
+        var existing = await context.Customer.FindAsync([id], ct);
+        if (existing != null)
         {
-            context.Customer.Remove(temp);
-            var record = await context.SaveChangesAsync(ct);
-            return record > 0;
+            context.Customer.Remove(existing);
+            var changedRows = await context.SaveChangesAsync(ct);
+            return changedRows > 0;
         }
         return false;
     }
@@ -102,8 +102,8 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
         // Loads every customer and deletes them one by one in a single SaveChanges. Returns false
         // when the table was already empty.
         context.Customer.RemoveRange(context.Customer);
-        var res = await context.SaveChangesAsync(ct);
-        return res > 0;
+        var changedRows = await context.SaveChangesAsync(ct);
+        return changedRows > 0;
     }
 
     public async Task<Customer?> GetCustomerByPhoneNumberAsync(string phoneNumber, CancellationToken ct = default)
