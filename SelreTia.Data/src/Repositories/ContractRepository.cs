@@ -99,7 +99,7 @@ namespace SelreTia.Data.Repositories
             // Grouping and counting run in memory after the range query; a start date that is null
             // cannot occur here because the filter requires HasValue, which makes the Key! access
             // hold.
-            var grouped = contractsInRange
+            return contractsInRange
                 .GroupBy(c => c.StartDate)
                 .OrderBy(g => g.Key)
                 .Select(g => new GroupedContractResult
@@ -116,8 +116,6 @@ namespace SelreTia.Data.Repositories
                     CountContractTypeMyHandy = g.Count(c => c.ContractType == ContractType.MyHandy)
                 })
                 .ToList();
-
-            return grouped;
         }
 
         public async Task<Contract?> UpdateAsync(Contract contract, CancellationToken ct = default)

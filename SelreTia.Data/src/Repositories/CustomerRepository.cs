@@ -153,7 +153,7 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
         // One recipient per number: when several contracts share a number, the one with the latest
         // StartDate wins, so its customer is used. Grouping and sorting run in memory after the
         // query.
-        var flat = rows
+        return rows
             .GroupBy(x => x.contract.MobilNumberOrImei!)
             .Select(g => g.OrderByDescending(x => x.contract.StartDate).First())
             .Select(x => new ShortMessageContractRecipient
@@ -172,7 +172,5 @@ public class CustomerRepository(IDbContextFactory<AppDbContext> factory) : Inter
             .OrderBy(r => r.FirstName)
             .ThenBy(r => r.LastName)
             .ToList();
-
-        return flat;
     }
 }
