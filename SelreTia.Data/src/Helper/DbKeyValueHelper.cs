@@ -42,15 +42,13 @@ namespace SelreTia.Data.Helper
                     // default, so a corrupt entry is replaced once rather than failing on every
                     // read.
                     var ignoreProfileManager = IgnoreProfileManager.Create();
-                    var serializedValue = JsonSerializer.Serialize(ignoreProfileManager);
-                    SetStringValue(Keys.IgnoreProfileManager, serializedValue);
+                    SetStringValue(Keys.IgnoreProfileManager, JsonSerializer.Serialize(ignoreProfileManager));
                     return ignoreProfileManager;
                 }
             }
             set
             {
-                var serializedValue = JsonSerializer.Serialize(value);
-                SetStringValue(Keys.IgnoreProfileManager, serializedValue);
+                SetStringValue(Keys.IgnoreProfileManager, JsonSerializer.Serialize(value));
             }
         }
 
@@ -443,8 +441,7 @@ namespace SelreTia.Data.Helper
             }
             set
             {
-                var stringValue = value.ToString();
-                SetStringValue(Keys.VatRate, stringValue);
+                SetStringValue(Keys.VatRate, value.ToString());
             }
         }
     }
