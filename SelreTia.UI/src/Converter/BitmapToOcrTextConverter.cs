@@ -12,7 +12,7 @@ public class BitmapToOcrTextConverter
 {
     public static string PerformOcr(
         List<System.Drawing.Bitmap>? images,
-        int performSideNumbers = 1)
+        int maxPages = 1)
     {
         // A null list yields an empty string rather than an exception.
         if (images == null) return "";
@@ -21,7 +21,7 @@ public class BitmapToOcrTextConverter
 
         var tessDataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tessdata");
 
-        var sideCounter = 1;
+        var pageNumber = 1;
         // Expects a tessdata folder with German trained data next to the executable; the engine is
         // built once and reused for all pages.
         using var engine = new TesseractEngine(tessDataPath, "deu", EngineMode.Default);
@@ -33,10 +33,10 @@ public class BitmapToOcrTextConverter
             "ABCDEFGHIJKLMNOPQRSTUVWXYZÄÖÜabcdefghijklmnopqrstuvwxyzäöüß0123456789()*+&-_,.'\t :/¹²³⁴⁵⁶⁷⁸⁹");
         foreach (var image in images)
         {
-            // Only the first performSideNumbers images are read; with zero or less, nothing is
+            // Only the first maxPages images are read; with zero or less, nothing is
             // processed and only PostProcess of an empty string is returned.
-            if (sideCounter > performSideNumbers) break;
-            sideCounter++;
+            if (pageNumber > maxPages) break;
+            pageNumber++;
             using var img = ConvertBitmapToPix(image);
             using var page = engine.Process(img, PageSegMode.SingleBlock);
             // hOCR output is HTML, so quotes and '#' arrive as numeric entities; PostProcess maps
