@@ -59,12 +59,10 @@ public class BitmapToOcrTextConverter
 
     private static string PostProcess(string ocrOutput)
     {
-        var processed = ocrOutput
+        return ocrOutput
             .Replace("&#39;", "¹")
             .Replace("&#34;", "²")
             .Replace("&#35;", "³");
-
-        return processed;
     }
 
 
