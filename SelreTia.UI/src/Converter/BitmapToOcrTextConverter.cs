@@ -66,7 +66,7 @@ public class BitmapToOcrTextConverter
     }
 
 
-    public static string PerformOcr2(List<System.Drawing.Bitmap> images)
+    public static string PerformOcrWithDiagnostics(List<System.Drawing.Bitmap> images)
     {
         var sb = new StringBuilder();
         var tessDataPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tessdata");
