@@ -35,14 +35,14 @@ public class PaperDoc
             var nextEntity = ocrDataEntities[i];
 
             // x distance exactly depends on text size 
-            var x1 = (double)(currentEntity.X2 - currentEntity.X1) / (double)currentEntity.Text.Length;
+            var maxGap = (double)(currentEntity.X2 - currentEntity.X1) / currentEntity.Text.Length;
             
-            x1 = Math.Ceiling(x1 / 10) * 10;
+            maxGap = Math.Ceiling(maxGap / 10) * 10;
             
-            x1 *= minXDistance / 100.0;
+            maxGap *= minXDistance / 100.0;
             
             // Overlapping words are never merged, and the left edge of the first word is kept.
-            if (nextEntity.X1 - currentEntity.X2 <= x1 && 
+            if (nextEntity.X1 - currentEntity.X2 <= maxGap && 
                 Math.Abs(nextEntity.Y1 - currentEntity.Y1) <= maxYDistance &&
                 nextEntity.X1 >= currentEntity.X2)
             {
@@ -72,13 +72,13 @@ public class PaperDoc
                 var words = node.SelectNodes(".//span[@class='ocrx_word']");
                 if (words != null)
                 {
-                    List<string> local = [];
+                    List<string> lineWords = [];
                     foreach (var word in words)
                     {
                         // HTML-escaped ampersands left in the inner text are restored.
                         OcrDataEntity entity = OcrDataEntity.Parse(word.GetAttributeValue("title", string.Empty), word.InnerText.Trim().Replace("&amp;", "&"));
                         ocrDataEntities.Add(entity);
-                        local.Add(word.InnerText.Trim());
+                        lineWords.Add(word.InnerText.Trim());
                     }
                 }
             }
