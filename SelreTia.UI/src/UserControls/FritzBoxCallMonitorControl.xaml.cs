@@ -198,7 +198,7 @@ namespace SelreTia.UI.UserControls
             string customerName = _callConnectedCustomer != null ? _callConnectedCustomer.FirstName + " " + _callConnectedCustomer.LastName : "";                                                        
 
             var result = await AddConversationHistory(_callConnectedPhoneNumber
-                , _callConnectedCustomer?.Id ?? null
+                , _callConnectedCustomer?.Id
                 , customerName
                 , ConversationHistoryType.CallIncoming
                 , "Eingehender Anruf");
@@ -354,7 +354,7 @@ namespace SelreTia.UI.UserControls
             string customerName = _callConnectedCustomer != null ? _callConnectedCustomer.FirstName + " " + _callConnectedCustomer.LastName : "";
 
             var result = await AddConversationHistory(_callConnectedPhoneNumber
-                , _callConnectedCustomer?.Id ?? null 
+                , _callConnectedCustomer?.Id
                 , customerName
                 , ConversationHistoryType.CallOutgoing
                 , "Ausgehender Anruf");
@@ -447,9 +447,7 @@ namespace SelreTia.UI.UserControls
             if (CustomerService == null || phoneNumber.Length < 5)
                 return null;
                         
-            var customer = await CustomerService.GetCustomerByPhoneNumberAsync(phoneNumber);
-
-            return customer;
+            return await CustomerService.GetCustomerByPhoneNumberAsync(phoneNumber);
         }
 
         /// <summary>
@@ -473,9 +471,7 @@ namespace SelreTia.UI.UserControls
                 Note = "",
             };
 
-            var result = await ConversationHistoryService.AddConversationHistoryAsync(conversationHistory);
-
-            return result;
+            return await ConversationHistoryService.AddConversationHistoryAsync(conversationHistory);
         }
 
         /// <summary>
@@ -489,9 +485,7 @@ namespace SelreTia.UI.UserControls
             if (customer == null)             
                 return _callConnectedPhoneNumber;
 
-            string info = $"\nNummer: {_callConnectedPhoneNumber}\n\n{customer.FirstName} {customer.LastName}\n{customer.Street} {customer.StreetNo}\n\n{customer.Zip} {customer.City}";
-            
-            return info;
+            return $"\nNummer: {_callConnectedPhoneNumber}\n\n{customer.FirstName} {customer.LastName}\n{customer.Street} {customer.StreetNo}\n\n{customer.Zip} {customer.City}";
         }
 
         /// <summary>
