@@ -274,7 +274,7 @@ namespace SelreTia.UI.UserControls
             // stays at 0, its value from insert.
             if (_callConnectedStartTime == null)
             {
-                var correctedCallContent = new NotificationContent
+                var unansweredCallContent = new NotificationContent
                 {
                     Title = "Anruf ohne Gespräch beendet!",
                     Message = GetMessage() ?? "",
@@ -283,7 +283,7 @@ namespace SelreTia.UI.UserControls
                 };
 
                 if (_callConnectedCustomer != null)
-                    correctedCallContent.PersonLinkClicked += Content_PersonLinkClicked;
+                    unansweredCallContent.PersonLinkClicked += Content_PersonLinkClicked;
 
                 if (_conversationHistory != null)
                 {
@@ -292,7 +292,7 @@ namespace SelreTia.UI.UserControls
                 }
 
                 _callDisconnected = Guid.NewGuid();
-                _notificationManager?.ShowAsync(_callDisconnected, correctedCallContent
+                _notificationManager?.ShowAsync(_callDisconnected, unansweredCallContent
                     , areaName: "WindowArea"
                     , expirationTime: TimeSpan.FromSeconds(5)
                 );
@@ -306,7 +306,7 @@ namespace SelreTia.UI.UserControls
             // Shows minutes and seconds only, for example 75 s as "01:15". Whole hours are
             // dropped, so 3725 s shows as "02:05".
             string durationFormattet = duration.ToString(@"mm\:ss");
-            var noCallContent = new NotificationContent
+            var endedCallContent = new NotificationContent
             {
                 Title = "Anruf beendet",
                 Message = GetMessage() + "\n\nZeit: " + durationFormattet,
@@ -315,7 +315,7 @@ namespace SelreTia.UI.UserControls
             };
 
             if (_callConnectedCustomer != null)
-                noCallContent.PersonLinkClicked += Content_PersonLinkClicked;
+                endedCallContent.PersonLinkClicked += Content_PersonLinkClicked;
 
             if (_conversationHistory != null)
             {
@@ -325,7 +325,7 @@ namespace SelreTia.UI.UserControls
             }
 
             _callDisconnected = Guid.NewGuid();
-            _notificationManager?.ShowAsync(_callDisconnected, noCallContent
+            _notificationManager?.ShowAsync(_callDisconnected, endedCallContent
                 , areaName: "WindowArea"
                 , expirationTime: TimeSpan.FromSeconds(5)
             );
@@ -502,7 +502,7 @@ namespace SelreTia.UI.UserControls
         /// </summary>
         public void TestNotification(string message)
         {
-            var customer = new NotificationContent
+            var notificationContent = new NotificationContent
             {
                 Title = "FritzBox Fehler",
                 Message = message,
@@ -510,12 +510,12 @@ namespace SelreTia.UI.UserControls
                 Type = NotificationType.Information
             };
 
-            customer.PersonLinkClicked += (s, e) =>
+            notificationContent.PersonLinkClicked += (s, e) =>
             {
                 MessageBox.Show("Link clicked!");
             };
 
-            _notificationManager?.ShowAsync(customer
+            _notificationManager?.ShowAsync(notificationContent
             , areaName: "WindowArea"
             , expirationTime: TimeSpan.MaxValue
             );
