@@ -397,8 +397,8 @@ namespace SelreTia.UI.UserControls
 
         void AddIgnoreSection(double x, double y, double width, double height)
         {
-            var c = new DragResizableRectangle(overlayCanvas, x, y, width, height, Colors.Red);
-            c.RectangeUpdate += IgnoreSection_RectangeUpdate;
+            var rectangle = new DragResizableRectangle(overlayCanvas, x, y, width, height, Colors.Red);
+            rectangle.RectangeUpdate += IgnoreSection_RectangeUpdate;
         }
 
         void IgnoreSection_RectangeUpdate()
@@ -465,9 +465,9 @@ namespace SelreTia.UI.UserControls
 
             foreach (var ignoreSection in IgnoreProfileManager.IgnoreProfileList[0].IgnoreSections)
             {
-                var c= new DragResizableRectangle(overlayCanvas, ignoreSection.X1, ignoreSection.Y1, ignoreSection.X2-ignoreSection.X1, ignoreSection.Y2 - ignoreSection.Y1, Colors.Red);
+                var rectangle= new DragResizableRectangle(overlayCanvas, ignoreSection.X1, ignoreSection.Y1, ignoreSection.X2-ignoreSection.X1, ignoreSection.Y2 - ignoreSection.Y1, Colors.Red);
 
-                c.RectangeUpdate += IgnoreSection_RectangeUpdate;
+                rectangle.RectangeUpdate += IgnoreSection_RectangeUpdate;
 
             }
 
