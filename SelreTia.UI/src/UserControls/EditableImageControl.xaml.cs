@@ -250,8 +250,7 @@ namespace SelreTia.UI.UserControls
                 CalcOcrButton.Cursor = System.Windows.Input.Cursors.Wait;
              // Recognition runs synchronously on the calling thread, which is why the cursor is
              // switched to Wait around it.
-             var  ocrTextPages = BitmapToOcrTextConverter.PerformOcr(ImageSources, 1);
-                OcrHtml = ocrTextPages.ToString();
+                OcrHtml = BitmapToOcrTextConverter.PerformOcr(ImageSources, 1);
             }
             else
             {
@@ -260,11 +259,9 @@ namespace SelreTia.UI.UserControls
 
             }
             var paper = new PaperDoc(OcrHtml);
-            int minPercentageMatch = 3;
             // Merging depends on minXDistance from the combo box, so the highlighted blocks change
             // with that selection.
-            var ocrDataEntities = paper.MergeOcrDataEntities(minXDistance: minXDistance, maxYDistance: minPercentageMatch);
-            OcrDataEntities = ocrDataEntities;
+            OcrDataEntities = paper.MergeOcrDataEntities(minXDistance: minXDistance, maxYDistance: 3);
             CalcOcrButton.Cursor = System.Windows.Input.Cursors.Arrow;
             OcrEntityDistanceComboBox.Cursor = System.Windows.Input.Cursors.Arrow;
         }
