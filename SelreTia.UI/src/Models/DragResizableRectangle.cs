@@ -46,8 +46,6 @@ public class DragResizableRectangle
     {
         _canvas = canvas;
 
-        var tag = RectangleType.IgnoreSection;
-        
         _rectangle = new Rectangle
         {
             Width = width,
@@ -56,7 +54,7 @@ public class DragResizableRectangle
             Stroke = new SolidColorBrush(color),
             StrokeThickness = 2,
             Cursor = Cursors.SizeAll,
-            Tag = tag,
+            Tag = RectangleType.IgnoreSection,
             ToolTip = new ToolTip { Content = "Doppelklick zum Löschen" }
         };
 
