@@ -172,21 +172,21 @@ namespace SelreTia.UI.UserControls.Dialogs
             decimal totalNet = TotalNetAmount;
 
             // Calculate total gross amount
-            if (decimal.TryParse(GrossAmountMonthlyBasicFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross1))
-                totalGross += gross1;
+            if (decimal.TryParse(GrossAmountMonthlyBasicFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossMonthlyBasicFee))
+                totalGross += grossMonthlyBasicFee;
             // Like the total net, the total gross holds only a 24th of the one-off connection fee.
-            if (decimal.TryParse(GrossAmountConnectionFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross2))
-                totalGross += gross2 / 24;
-            if (decimal.TryParse(GrossAmountOnlineschutzTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross3))
-                totalGross += gross3;
-            if (decimal.TryParse(GrossAmountOnlineschutzPlusTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross4))
-                totalGross += gross4;
-            if (decimal.TryParse(GrossAmountTvStreamingTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross5))
-                totalGross += gross5;
-            if (decimal.TryParse(GrossAmountRouterTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross6))
-                totalGross += gross6;
-            if (decimal.TryParse(GrossAmountOtherTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal gross7))
-                totalGross += gross7;
+            if (decimal.TryParse(GrossAmountConnectionFeeTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossConnectionFee))
+                totalGross += grossConnectionFee / 24;
+            if (decimal.TryParse(GrossAmountOnlineschutzTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossOnlineschutz))
+                totalGross += grossOnlineschutz;
+            if (decimal.TryParse(GrossAmountOnlineschutzPlusTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossOnlineschutzPlus))
+                totalGross += grossOnlineschutzPlus;
+            if (decimal.TryParse(GrossAmountTvStreamingTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossTvStreaming))
+                totalGross += grossTvStreaming;
+            if (decimal.TryParse(GrossAmountRouterTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossRouter))
+                totalGross += grossRouter;
+            if (decimal.TryParse(GrossAmountOtherTextBox.Text.Replace(".", ","), NumberStyles.Any, GermanCulture, out decimal grossOther))
+                totalGross += grossOther;
 
             // Calculate total VAT
             totalVat = totalGross - totalNet;
