@@ -35,7 +35,7 @@ public partial class NoteEditDialog : Window
 
         // Only classes 1 to 7 are mapped to the combo box; any other stored value leaves it empty,
         // and saving then writes 0.
-        if (item.ProvisionClass is >= 1 and <= 7)
+        if (item.ProvisionClass is >= (int)ProvisionType.VVL1 and <= (int)ProvisionType.VVL7)
             ProvisionClassComboBox.SelectedItem = (ProvisionType)item.ProvisionClass;
 
         // List box containers do not exist until the window has loaded, so the stored options are
