@@ -28,8 +28,8 @@ public partial class ShortMessagePackageOverviewControl
     /// </summary>
     private static void OnViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var window = (ShortMessagePackageOverviewControl)d;
-        window.DataContext = e.NewValue;
+        var control = (ShortMessagePackageOverviewControl)d;
+        control.DataContext = e.NewValue;
     }
 
     public ShortMessagePackageOverviewControl()
