@@ -1,7 +1,6 @@
 namespace SelreTia.UI.Models.OCR;
 
 using System.Text;
-using Models.OCR;
 
 /// <summary>
 /// Options for <see cref="LayoutTextSerializer.Serialize"/>.
