@@ -66,7 +66,7 @@ public partial class ContractTerminationControl : UserControl
 
         // City suggestions are narrowed to the chosen zip before the city is filled in, and the
         // street is cleared because it may not belong to the new city.
-        viewModel!.UpdateCitySuggestions(zipCity.Zip);
+        viewModel.UpdateCitySuggestions(zipCity.Zip);
 
         viewModel.CustomerCityString = zipCity.City;
         viewModel.CustomerStreetString = "";
@@ -236,7 +236,7 @@ public partial class ContractTerminationControl : UserControl
         {
             // Any failure while making the PDF is shown to the user as a warning with its message,
             // and does not end the app.
-            MessageBox.Show(exception.Message.ToString(), "Fehler", MessageBoxButton.OK, MessageBoxImage.Warning);
+            MessageBox.Show(exception.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
     }
 
