@@ -198,7 +198,7 @@ namespace SelreTia.UI.UserControls
             string customerName = _callConnectedCustomer != null ? _callConnectedCustomer.FirstName + " " + _callConnectedCustomer.LastName : "";                                                        
 
             var result = await AddConversationHistory(_callConnectedPhoneNumber
-                , _callConnectedCustomer?.Id ?? null
+                , _callConnectedCustomer?.Id
                 , customerName
                 , ConversationHistoryType.CallIncoming
                 , "Eingehender Anruf");
@@ -274,7 +274,7 @@ namespace SelreTia.UI.UserControls
             // stays at 0, its value from insert.
             if (_callConnectedStartTime == null)
             {
-                var correctedCallContent = new NotificationContent
+                var unansweredCallContent = new NotificationContent
                 {
                     Title = "Anruf ohne Gespräch beendet!",
                     Message = GetMessage() ?? "",
@@ -283,7 +283,7 @@ namespace SelreTia.UI.UserControls
                 };
 
                 if (_callConnectedCustomer != null)
-                    correctedCallContent.PersonLinkClicked += Content_PersonLinkClicked;
+                    unansweredCallContent.PersonLinkClicked += Content_PersonLinkClicked;
 
                 if (_conversationHistory != null)
                 {
@@ -292,7 +292,7 @@ namespace SelreTia.UI.UserControls
                 }
 
                 _callDisconnected = Guid.NewGuid();
-                _notificationManager?.ShowAsync(_callDisconnected, correctedCallContent
+                _notificationManager?.ShowAsync(_callDisconnected, unansweredCallContent
                     , areaName: "WindowArea"
                     , expirationTime: TimeSpan.FromSeconds(5)
                 );
@@ -306,7 +306,7 @@ namespace SelreTia.UI.UserControls
             // Shows minutes and seconds only, for example 75 s as "01:15". Whole hours are
             // dropped, so 3725 s shows as "02:05".
             string durationFormattet = duration.ToString(@"mm\:ss");
-            var noCallContent = new NotificationContent
+            var endedCallContent = new NotificationContent
             {
                 Title = "Anruf beendet",
                 Message = GetMessage() + "\n\nZeit: " + durationFormattet,
@@ -315,7 +315,7 @@ namespace SelreTia.UI.UserControls
             };
 
             if (_callConnectedCustomer != null)
-                noCallContent.PersonLinkClicked += Content_PersonLinkClicked;
+                endedCallContent.PersonLinkClicked += Content_PersonLinkClicked;
 
             if (_conversationHistory != null)
             {
@@ -325,7 +325,7 @@ namespace SelreTia.UI.UserControls
             }
 
             _callDisconnected = Guid.NewGuid();
-            _notificationManager?.ShowAsync(_callDisconnected, noCallContent
+            _notificationManager?.ShowAsync(_callDisconnected, endedCallContent
                 , areaName: "WindowArea"
                 , expirationTime: TimeSpan.FromSeconds(5)
             );
@@ -354,7 +354,7 @@ namespace SelreTia.UI.UserControls
             string customerName = _callConnectedCustomer != null ? _callConnectedCustomer.FirstName + " " + _callConnectedCustomer.LastName : "";
 
             var result = await AddConversationHistory(_callConnectedPhoneNumber
-                , _callConnectedCustomer?.Id ?? null 
+                , _callConnectedCustomer?.Id
                 , customerName
                 , ConversationHistoryType.CallOutgoing
                 , "Ausgehender Anruf");
@@ -447,9 +447,7 @@ namespace SelreTia.UI.UserControls
             if (CustomerService == null || phoneNumber.Length < 5)
                 return null;
                         
-            var customer = await CustomerService.GetCustomerByPhoneNumberAsync(phoneNumber);
-
-            return customer;
+            return await CustomerService.GetCustomerByPhoneNumberAsync(phoneNumber);
         }
 
         /// <summary>
@@ -473,9 +471,7 @@ namespace SelreTia.UI.UserControls
                 Note = "",
             };
 
-            var result = await ConversationHistoryService.AddConversationHistoryAsync(conversationHistory);
-
-            return result;
+            return await ConversationHistoryService.AddConversationHistoryAsync(conversationHistory);
         }
 
         /// <summary>
@@ -489,9 +485,7 @@ namespace SelreTia.UI.UserControls
             if (customer == null)             
                 return _callConnectedPhoneNumber;
 
-            string info = $"\nNummer: {_callConnectedPhoneNumber}\n\n{customer.FirstName} {customer.LastName}\n{customer.Street} {customer.StreetNo}\n\n{customer.Zip} {customer.City}";
-            
-            return info;
+            return $"\nNummer: {_callConnectedPhoneNumber}\n\n{customer.FirstName} {customer.LastName}\n{customer.Street} {customer.StreetNo}\n\n{customer.Zip} {customer.City}";
         }
 
         /// <summary>
@@ -508,7 +502,7 @@ namespace SelreTia.UI.UserControls
         /// </summary>
         public void TestNotification(string message)
         {
-            var customer = new NotificationContent
+            var notificationContent = new NotificationContent
             {
                 Title = "FritzBox Fehler",
                 Message = message,
@@ -516,12 +510,12 @@ namespace SelreTia.UI.UserControls
                 Type = NotificationType.Information
             };
 
-            customer.PersonLinkClicked += (s, e) =>
+            notificationContent.PersonLinkClicked += (s, e) =>
             {
                 MessageBox.Show("Link clicked!");
             };
 
-            _notificationManager?.ShowAsync(customer
+            _notificationManager?.ShowAsync(notificationContent
             , areaName: "WindowArea"
             , expirationTime: TimeSpan.MaxValue
             );
