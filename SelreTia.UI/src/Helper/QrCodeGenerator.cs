@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using QRCoder;
+using SelreTia.Common.Constants;
 using SelreTia.Common.Helper;
 
 namespace SelreTia.UI.Helper;
@@ -12,11 +13,11 @@ namespace SelreTia.UI.Helper;
 public static class QrCodeGenerator
 {
     /// <summary>
-    /// Phones must reach this host on port 7145 in the same network; the address is resolved anew
+    /// Phones must reach this host on MobileHostSettings.Port in the same network; the address is resolved anew
     /// on each call.
     /// </summary>
     public static string GetBaseUrl() =>
-        $"http://{LocalNetworkHelper.GetLocalIpAddress()}:7145/";
+        $"http://{LocalNetworkHelper.GetLocalIpAddress()}:{MobileHostSettings.Port}/";
 
     /// <summary>
     /// Gibt die vollständige Login-URL zurück.
