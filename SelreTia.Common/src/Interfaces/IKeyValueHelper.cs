@@ -64,8 +64,8 @@ namespace SelreTia.Common.Interfaces
         /// </summary>
         string ScanRelayBaseUrl { get; set; }
         /// <summary>
-        /// Global einstellbarer Umsatzsteuer-Satz als Dezimalzahl (z.B. 0.21 = 21 %),
-        /// hinterlegt im Küchentisch-Einstellungsdialog. Singular — ein einziger Wert
+        /// Global einstellbarer Umsatzsteuer-Satz in Prozent (z.B. 19 = 19 %),
+        /// gespeichert im MwSt-Rechner (VatCalculatorDialog). Singular — ein einziger Wert
         /// gilt für die gesamte Anwendung.
         /// </summary>
         decimal VatRate { get; set; }
