@@ -202,7 +202,7 @@ namespace SelreTia
             {
                 Title = "Notification in window",
                 Message = phoneNumber,
-                Type = (NotificationType)6
+                Type = NotificationType.IncomingCall
             };
 
             Guid identifier = Guid.NewGuid();
@@ -211,7 +211,7 @@ namespace SelreTia
             {
                 Title = "Clicked!",
                 Message = "Window notification with identifier\n" + phoneNumber + "\nwas clicked!",
-                Type = (NotificationType)4
+                Type = NotificationType.Answer
             };
 
             // TimeSpan.MaxValue keeps the notification on screen until it is closed; clicking it
