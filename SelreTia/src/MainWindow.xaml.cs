@@ -133,7 +133,7 @@ namespace SelreTia
 
         private async void TerminateContractPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            await Test();
+            await ShowContractTerminationAsync();
         }
 
         private void ScanQrPreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -145,7 +145,7 @@ namespace SelreTia
             scanWindow.ShowDialog();
         }
 
-        private async Task Test ()
+        private async Task ShowContractTerminationAsync()
         {
             // "MainDialogHost" must match the Identifier of a DialogHost in the window's XAML, or
             // Show has no host to open in.
