@@ -680,23 +680,23 @@ namespace SelreTia.Models
                 .OrderByDescending(g => g.TotalNetRevenue)
                 .ToList();
 
-            int ut = 0;
+            int colorIdx = 0;
             var totalUmsatz = umsatzSegments.Sum(cp => cp.TotalNetRevenue);
-            var upre = all ? "Ums. gesamt" : "Ums. Mobil + DSL";
+            var titlePrefix = all ? "Ums. gesamt" : "Ums. Mobil + DSL";
             foreach (var ug in umsatzSegments)
             {
                 var legendName = ug.ContractType?.ToString() ?? "–";
                 var sum = ug.TotalNetRevenue;
                 var count = ug.Count;
-                var col = ProvisionTypePalette[ut % ProvisionTypePalette.Length];
-                ut++;
+                var col = ProvisionTypePalette[colorIdx % ProvisionTypePalette.Length];
+                colorIdx++;
 
                 // The detail rows reuse the provision pane. The value column shows monthly net
                 // revenue here instead of commission.
                 var detailData = ug.Contracts
                     .Select(c => (c, (ProvisionType?)ProvisionClassHelper.GetProvisionType(c.ProvisionClass), c.NetRevenuePerMonth ?? 0m))
                     .ToList();
-                var segmentName = $"{upre} – {legendName}";
+                var segmentName = $"{titlePrefix} – {legendName}";
 
                 var revenueSeries = new PieSeries<double>
                 {
@@ -714,7 +714,7 @@ namespace SelreTia.Models
                 umsatzSeries.Add(revenueSeries);
             }
 
-            var umsatzPieData = new PieChartData($"{upre} ({totalUmsatz:N2} €)")
+            var umsatzPieData = new PieChartData($"{titlePrefix} ({totalUmsatz:N2} €)")
             {
                 Series = umsatzSeries.ToArray()
             };
