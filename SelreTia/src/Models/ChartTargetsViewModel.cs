@@ -694,7 +694,7 @@ namespace SelreTia.Models
                 // The detail rows reuse the provision pane. The value column shows monthly net
                 // revenue here instead of commission.
                 var detailData = ug.Contracts
-                    .Select(c => (c, (ProvisionType?)ProvisionClassHelper.GetProvisionType(c.ProvisionClass), c.NetRevenuePerMonth ?? 0m))
+                    .Select(c => (c, ProvisionClassHelper.GetProvisionType(c.ProvisionClass), c.NetRevenuePerMonth ?? 0m))
                     .ToList();
                 var segmentName = $"{titlePrefix} – {legendName}";
 
