@@ -166,10 +166,10 @@ public partial class ChartingControlTargetsControl : UserControl
     {
         if (WeekRadio.IsChecked == true)
         {
-            var weekYear = WeekDatePicker.SelectedDate ?? DateTime.Today;
+            var selectedDate = WeekDatePicker.SelectedDate ?? DateTime.Today;
             // The week is always sent as its ISO Monday, and the ISO week-year is used because
             // early January days can belong to week 52 or 53 of the previous year.
-            var monday = ISOWeek.ToDateTime(ISOWeek.GetYear(weekYear), ISOWeek.GetWeekOfYear(weekYear), DayOfWeek.Monday);
+            var monday = ISOWeek.ToDateTime(ISOWeek.GetYear(selectedDate), ISOWeek.GetWeekOfYear(selectedDate), DayOfWeek.Monday);
             _viewModel?.UpdatePeriod(DateOnly.FromDateTime(monday), BonusPeriodType.Week);
             return;
         }
