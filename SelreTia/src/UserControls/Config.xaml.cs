@@ -248,22 +248,22 @@ public partial class Config : UserControl
     private async Task ImportPdfImportsAsync(List<PdfImport> pdfImports, ProgressBar progressDisplay, TextBlock progressText)
     {
 
-        int totalContracts = pdfImports.Count;
-        int processedContracts = 0;
-        var batchSize = totalContracts > 1000 ? 100 : 10;
+        int totalPdfImports = pdfImports.Count;
+        int processedPdfImports = 0;
+        var batchSize = totalPdfImports > 1000 ? 100 : 10;
 
         foreach (var pdfImport in pdfImports)
         {
             await _pdfImportService.AddPdfImportAsync(pdfImport);
 
-            processedContracts++;
+            processedPdfImports++;
 
-            if (processedContracts % batchSize == 0 || processedContracts == totalContracts)
+            if (processedPdfImports % batchSize == 0 || processedPdfImports == totalPdfImports)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    progressDisplay.Value = (double)processedContracts / totalContracts * 100;
-                    progressText.Text = $"Importiere {processedContracts} von {totalContracts} PdfImports...";
+                    progressDisplay.Value = (double)processedPdfImports / totalPdfImports * 100;
+                    progressText.Text = $"Importiere {processedPdfImports} von {totalPdfImports} PdfImports...";
                 });
             }
         }
@@ -564,9 +564,9 @@ public partial class Config : UserControl
             var deletedAllBonusTargets = await _bonusTargetService.DeleteAllDataAsync();
             var deletedAllProvisions = await _provisionService.DeleteAllDataAsync();
 
-            var dataData = deletedAllCustomer && deletedAllContracts && deletedAllPdfImports &&
+            var deletedAll = deletedAllCustomer && deletedAllContracts && deletedAllPdfImports &&
                            deletedAllConversationHistories && deletedAllBonusTargets && deletedAllProvisions;
-            if (dataData)
+            if (deletedAll)
             {
                 var message = $"Alle Daten wurden erfolgreich aus der Datenbank gelöscht.";
                 MainSnackbar?.MessageQueue?.Enqueue(message, "OK", () => { });
@@ -630,18 +630,18 @@ public partial class Config : UserControl
             // asks for it.
             var changeOAuth = KeyValueHelper.Instance.GoogleMailAddress != address || (ManualGoogleAccountChangeToggleButton.IsChecked ?? false);
 
-            GMail mh = new(address, changeOAuth);
-            await mh.Init();
+            GMail gmail = new(address, changeOAuth);
+            await gmail.Init();
 
-            long msgCount = await mh.GetMailNumber();
+            long msgCount = await gmail.GetMailNumber();
 
             // Above 200 the count is shown with a leading ">".
             GoogleMailAddressTextBox.ToolTip = msgCount > 200 ? $"Anzahl ungelesener E-Mails: >{msgCount}" : $"Anzahl ungelesener E-Mails: {msgCount}";
         }
-        catch (Exception e2)
+        catch (Exception ex)
         {
-            Console.WriteLine(e2);
-            MainSnackbar?.MessageQueue?.Enqueue($"Fehler: {e2.Message}", "OK", () => { });
+            Console.WriteLine(ex);
+            MainSnackbar?.MessageQueue?.Enqueue($"Fehler: {ex.Message}", "OK", () => { });
         }
         finally
         {
@@ -979,10 +979,10 @@ public partial class Config : UserControl
             }
             catch (Exception exConn)
             {
-                var messeageExceptionConn = GetFullExceptionMessage(exConn);
+                var exceptionMessage = GetFullExceptionMessage(exConn);
                 MainSnackbar?.MessageQueue?.Enqueue("Verbindung nicht möglich. Bitte überprüfen Sie die Einstellungen!", "OK", () => { });
                 // The full message chain comes as a second snackbar entry after the general hint.
-                MainSnackbar?.MessageQueue?.Enqueue(messeageExceptionConn ?? "", "OK", () => { });
+                MainSnackbar?.MessageQueue?.Enqueue(exceptionMessage ?? "", "OK", () => { });
                 conn.Dispose();
                 return;
             }
