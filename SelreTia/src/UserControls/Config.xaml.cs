@@ -687,7 +687,7 @@ public partial class Config : UserControl
 
         // A missing Content-Length becomes 0, which the download loop treats as unknown size and
         // reports 0 percent.
-        var totalBytes = (long?)response.Content.Headers.ContentLength ?? 0;
+        var totalBytes = response.Content.Headers.ContentLength ?? 0;
         await DownloadFileWithProgress(url, localPath, totalBytes, etagFilePath);
     }
 
@@ -967,8 +967,7 @@ public partial class Config : UserControl
                 string.IsNullOrWhiteSpace(password) ||
                 string.IsNullOrWhiteSpace(tenant))
             {
-                var messageText1 = "Bitte füllen Sie alle Felder aus.";
-                MainSnackbar?.MessageQueue?.Enqueue(messageText1, "OK", () => { });
+                MainSnackbar?.MessageQueue?.Enqueue("Bitte füllen Sie alle Felder aus.", "OK", () => { });
                 return;
             }
 
@@ -989,13 +988,11 @@ public partial class Config : UserControl
 
             conn?.Dispose();
 
-          var messageText2 = "Verbindung zum Fenrotec Server erfolgreich!";
-            MainSnackbar?.MessageQueue?.Enqueue(messageText2, "OK", () => { });
+            MainSnackbar?.MessageQueue?.Enqueue("Verbindung zum Fenrotec Server erfolgreich!", "OK", () => { });
         }
         catch (Exception ex)
         {
-            var messageText1 = $"Verbindung fehlgeschlagen: {GetFullExceptionMessage(ex)}";
-            MainSnackbar?.MessageQueue?.Enqueue(messageText1, "OK", () => { });
+            MainSnackbar?.MessageQueue?.Enqueue($"Verbindung fehlgeschlagen: {GetFullExceptionMessage(ex)}", "OK", () => { });
         }
         finally
         {
