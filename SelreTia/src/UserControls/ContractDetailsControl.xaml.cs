@@ -276,13 +276,13 @@ namespace SelreTia.UserControls
                 {
                     // The text box is read rather than Contract.MobilNumberOrImei, because
                     // TextChanged can fire before the binding has pushed the value.
-                    var myHandyContract = _contractViewModel.GetContractByMobilNumberAndStartDate(this.MobilNumberOrImeiTextBox.Text, Contract.StartDate);
+                    var existingContract = _contractViewModel.GetContractByMobilNumberAndStartDate(this.MobilNumberOrImeiTextBox.Text, Contract.StartDate);
 
-                    if (myHandyContract != null)
+                    if (existingContract != null)
                     {
                         var contractAlreadyExistsButtonText = "Kombinationsfehler!";
                         var contractAlreadyExistsButtonTooltip =
-                            $"Mobilnummer mit Startdatum existiert bereits!!\n\nErzeugt am: {myHandyContract?.CreateDate:dd.MM.yyyy HH:mm:ss}";
+                            $"Mobilnummer mit Startdatum existiert bereits!!\n\nErzeugt am: {existingContract?.CreateDate:dd.MM.yyyy HH:mm:ss}";
 
                         ShowContractExistsInfo(true, contractAlreadyExistsButtonText, contractAlreadyExistsButtonTooltip);
                         return;
@@ -297,22 +297,22 @@ namespace SelreTia.UserControls
             // against.
             if (Contract.CustomerId != 0)
             {
-                var myHandyContractList = _contractViewModel.GetContractByCustomerIdAndStartDate(Contract.CustomerId, Contract.Id, Contract.StartDate);
+                var existingContracts = _contractViewModel.GetContractByCustomerIdAndStartDate(Contract.CustomerId, Contract.Id, Contract.StartDate);
 
-                if (myHandyContractList.Count > 0)
+                if (existingContracts.Count > 0)
                 {
                     var contractAlreadyExistsButtonText = "Kombinationsfehler!";
                     var contractAlreadyExistsButtonTooltip =
-                        $"Vertrag mit Startdatum existiert bereits!!!\n\nErzeugt am: {myHandyContractList[0].CreateDate:dd.MM.yyyy HH:mm:ss}";
+                        $"Vertrag mit Startdatum existiert bereits!!!\n\nErzeugt am: {existingContracts[0].CreateDate:dd.MM.yyyy HH:mm:ss}";
 
-                    if (myHandyContractList.Count > 1)
+                    if (existingContracts.Count > 1)
                     {
                         contractAlreadyExistsButtonText = "Multikombinationsfehler!";
                         // With several matches, the tooltip gets one block per contract, and each
                         // block repeats the total count, e.g. three blocks reading "3 Verträge…"
                         // with their own creation dates.
-                        contractAlreadyExistsButtonTooltip = myHandyContractList.Aggregate("",
-                            (current, myHandyContract) => current + $"\n{myHandyContractList.Count} Verträge mit Startdatum existieren bereits\n\nErzeugt am: {myHandyContract.CreateDate:dd.MM.yyyy HH:mm:ss}\n");
+                        contractAlreadyExistsButtonTooltip = existingContracts.Aggregate("",
+                            (current, existingContract) => current + $"\n{existingContracts.Count} Verträge mit Startdatum existieren bereits\n\nErzeugt am: {existingContract.CreateDate:dd.MM.yyyy HH:mm:ss}\n");
                     }
                     
                     ShowContractExistsInfo(true, contractAlreadyExistsButtonText, contractAlreadyExistsButtonTooltip);
@@ -415,8 +415,8 @@ namespace SelreTia.UserControls
                 try
                 {
                     // Entferne alle anderen ausgewählten Optionen dieser ListBox
-                    var onlineSchutzProvisionTypes = listBox.SelectedItems.Cast<Common.Models.ProvisionType>().Where(pt => pt != addedProvisionType).ToList();
-                    foreach (var toRemove in onlineSchutzProvisionTypes)
+                    var otherProvisionTypes = listBox.SelectedItems.Cast<Common.Models.ProvisionType>().Where(pt => pt != addedProvisionType).ToList();
+                    foreach (var toRemove in otherProvisionTypes)
                         listBox.SelectedItems.Remove(toRemove);
                 }
                 finally
