@@ -372,12 +372,12 @@ public partial class ContractList : UserControl
                 }
                 else if (contract.Note?.Length >= 2 && contract.Note.Contains("Endgerät: "))
                 {
-                    string[] words = contract.Note!.Split(Environment.NewLine);
-                    foreach (string word in words)
+                    string[] lines = contract.Note!.Split(Environment.NewLine);
+                    foreach (string line in lines)
                     {
-                        if (word.Contains("Endgerät: "))
+                        if (line.Contains("Endgerät: "))
                         {
-                            addedDevice = word.Replace("Endgerät: ", "");
+                            addedDevice = line.Replace("Endgerät: ", "");
                             row.Cells[2].AddParagraph(addedDevice);
                         }
                     }
@@ -544,12 +544,12 @@ public partial class ContractList : UserControl
                 // VB
                 if (contract.Note?.Length >= 2)
                 {
-                    var paragraph1 = new Paragraph();
+                    var checkMarkParagraph = new Paragraph();
                     // This font is set so the check mark glyph can be rendered; the default table
                     // font may not contain it.
-                    paragraph1.Format.Font.Name = "Arial Unicode MS";
-                    paragraph1.AddText("✓");
-                    row.Cells[2].Add(paragraph1);
+                    checkMarkParagraph.Format.Font.Name = "Arial Unicode MS";
+                    checkMarkParagraph.AddText("✓");
+                    row.Cells[2].Add(checkMarkParagraph);
                 }
 
                 // typ
@@ -574,10 +574,10 @@ public partial class ContractList : UserControl
                     // KB
                     if (customerFound.Note?.Length >= 2)
                     {
-                        var paragraph1 = new Paragraph();
-                        paragraph1.Format.Font.Name = "Arial Unicode MS";
-                        paragraph1.AddText("✓");
-                        row.Cells[1].Add(paragraph1);
+                        var checkMarkParagraph = new Paragraph();
+                        checkMarkParagraph.Format.Font.Name = "Arial Unicode MS";
+                        checkMarkParagraph.AddText("✓");
+                        row.Cells[1].Add(checkMarkParagraph);
                     }
                     // kto
                     row.Cells[6].AddParagraph(customerFound.ShortAccountNumber ?? "");
