@@ -116,8 +116,8 @@ namespace SelreTia.UserControls
                 }
             }
 
-            var num = await gmail.DownloadFiles(KeyValueHelper.Instance.ImportPath);
-            var message = $"{num} PDFs erfolgreich gespeichert.";
+            var savedPdfs = await gmail.DownloadFiles(KeyValueHelper.Instance.ImportPath);
+            var message = $"{savedPdfs} PDFs erfolgreich gespeichert.";
             ReportSnackbar?.MessageQueue?.Enqueue(message, "OK", () => { });
             number = await gmail.GetMailNumber();
             SetBadge(number);
@@ -145,7 +145,6 @@ namespace SelreTia.UserControls
                 ReportSnackbar?.MessageQueue?.Enqueue($"PDF-Liste konnte nicht geladen werden: {ex.Message}", "OK", () => { });
                 return;
             }
-            var list = viewModel.FileInfos;
             PdfListDataGrid.DataContext = viewModel;
         }
 
@@ -230,8 +229,7 @@ namespace SelreTia.UserControls
                     StructuredDataTextBox.BorderBrush = Brushes.Red;
                     BigTokenAiButton.Visibility = Visibility.Visible;
                     ShowNewContractStackPanel(ex.Message);
-                    var ret = new Contract();
-                    ContractDetailsControl.Contract = ret;
+                    ContractDetailsControl.Contract = new Contract();
                 }
             }
             finally
@@ -269,8 +267,7 @@ namespace SelreTia.UserControls
                     StructuredDataTextBox.Text = ex.Message + "\n\n" + StructuredDataTextBox.Text;
                     StructuredDataTextBox.BorderBrush = Brushes.Red;
                     ShowNewContractStackPanel(ex.Message);
-                    var ret = new Contract();
-                    ContractDetailsControl.Contract = ret;
+                    ContractDetailsControl.Contract = new Contract();
                 }
             }
             finally
@@ -299,10 +296,10 @@ namespace SelreTia.UserControls
                 if (!isStillWanted()) return;
             }
 
-            var ret = await editableImageControl.ImportPdf(path, isStillWanted);
+            var extracted = await editableImageControl.ImportPdf(path, isStillWanted);
             // A false result means extraction did not finish, for example because the run was
             // superseded; the method leaves without changing the form.
-            if (!ret)
+            if (!extracted)
                 return;
 
             if (editableImageControl.ImageSources.Count == 0)
@@ -347,9 +344,8 @@ namespace SelreTia.UserControls
                     break;
                 case LargeLanguageModel.Local:
                     var layoutText = LayoutTextSerializer.Serialize(data);
-                    var localFileName = pdfFileInfo.FileName;
                     gptResponse = await SelreTia.Common.LLM.Local.LocalContractExtractor
-                        .ExtractWithConfiguredModelAsync(layoutText, documentName: localFileName);
+                        .ExtractWithConfiguredModelAsync(layoutText, documentName: pdfFileInfo.FileName);
                     break;
                 default:
                     gptResponse = await new OpenAi().SendPromptToOpenAI(ocrText, OpenAiModel.Gpto3Mini);
@@ -379,7 +375,7 @@ namespace SelreTia.UserControls
                         ?.ToLowerInvariant()
                         .Replace("monate", "")
                         .Replace(" ", ""),
-                    out var _vertragslaufzeit);
+                    out _);
 
                 // Names stay empty until a customer is picked from the list. Device and landline
                 // contracts get no mobile number; for them the device data or the landline number
