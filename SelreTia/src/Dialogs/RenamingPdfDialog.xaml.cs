@@ -178,8 +178,7 @@ public partial class RenamingPdfDialog : Window
         // Pads to three digits; 1000 and above simply grow.
         var counter = SelectedCounter.ToString("D3");
         // Every ".pdf" in the old name is removed, in any case, not only the extension.
-        var oldFileName = OldFileNameText == "" ? $"{date} {time}.{counter}.pdf" : $"{date} {time}.{counter}__{OldFileNameText.Replace(".pdf", "", StringComparison.InvariantCultureIgnoreCase)}.pdf";
-        NewFileNameTextBox.Text = oldFileName;
+        NewFileNameTextBox.Text = OldFileNameText == "" ? $"{date} {time}.{counter}.pdf" : $"{date} {time}.{counter}__{OldFileNameText.Replace(".pdf", "", StringComparison.InvariantCultureIgnoreCase)}.pdf";
     }
 
     private void SaveButton_Click(object? sender, RoutedEventArgs e)
