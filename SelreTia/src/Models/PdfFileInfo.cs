@@ -120,8 +120,7 @@ namespace SelreTia.Models
         /// </summary>
         private bool CanEditOrDeletePdf(object parameter)
         {
-            PdfFileInfo? fileInfo = null;
-            fileInfo = parameter as PdfFileInfo;
+            PdfFileInfo? fileInfo = parameter as PdfFileInfo;
             if (fileInfo is null)
             {
                 CanRenaming = false;
