@@ -68,15 +68,15 @@ namespace SelreTia.Models
         {
             try
             {
-                var obj = JsonConvert.DeserializeObject<ImportContractData>(json.CleanJson());
+                var importData = JsonConvert.DeserializeObject<ImportContractData>(json.CleanJson());
 
-                if (obj is not null)
+                if (importData is not null)
                 {
                     // Anrede immer normalisieren (wenn vorhanden)
-                    obj.Anrede = Common.Helper.SalutationHelper.Normalize(obj.Anrede);
+                    importData.Anrede = Common.Helper.SalutationHelper.Normalize(importData.Anrede);
                 }
 
-                return obj;
+                return importData;
             }
             catch (Exception ex)
             {
