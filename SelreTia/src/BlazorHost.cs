@@ -135,7 +135,7 @@ namespace SelreTia
             if (dispatcher == null || dispatcher.CheckAccess())
                 MessageBox.Show(msg, "Mobile Vertragsübersicht", MessageBoxButton.OK, MessageBoxImage.Error);
             else
-                dispatcher.Invoke((Func<MessageBoxResult>)(() => MessageBox.Show(msg, "Mobile Vertragsübersicht", MessageBoxButton.OK, MessageBoxImage.Error)));
+                dispatcher.Invoke(() => MessageBox.Show(msg, "Mobile Vertragsübersicht", MessageBoxButton.OK, MessageBoxImage.Error));
         }
 
     }
