@@ -133,7 +133,7 @@ namespace SelreTia
 
         private async void TerminateContractPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            await Test();
+            await ShowContractTerminationAsync();
         }
 
         private void ScanQrPreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -145,7 +145,7 @@ namespace SelreTia
             scanWindow.ShowDialog();
         }
 
-        private async Task Test ()
+        private async Task ShowContractTerminationAsync()
         {
             // "MainDialogHost" must match the Identifier of a DialogHost in the window's XAML, or
             // Show has no host to open in.
@@ -202,7 +202,7 @@ namespace SelreTia
             {
                 Title = "Notification in window",
                 Message = phoneNumber,
-                Type = (NotificationType)6
+                Type = NotificationType.IncomingCall
             };
 
             Guid identifier = Guid.NewGuid();
@@ -211,7 +211,7 @@ namespace SelreTia
             {
                 Title = "Clicked!",
                 Message = "Window notification with identifier\n" + phoneNumber + "\nwas clicked!",
-                Type = (NotificationType)4
+                Type = NotificationType.Answer
             };
 
             // TimeSpan.MaxValue keeps the notification on screen until it is closed; clicking it
